@@ -111,7 +111,7 @@ namespace PrideNia.AdoReadData
 					{
 						strSpacePath = (String)dataSet.Tables["SpacePath"].Rows[0]["sp_localpath"];
 					}
-					else if (oLocation == PrideNia.Data.FixedType.Location.Remote)
+					else if (oLocation == PrideNia.Data.FixedType.Location.Server)
 					{
 						strSpacePath = (String)dataSet.Tables["SpacePath"].Rows[0]["sp_sharename"];
 					}
@@ -195,7 +195,7 @@ namespace PrideNia.AdoReadData
 						strFilePath = Path.Combine((String)dataSet.Tables["FilePath"].Rows[0]["sp_localpath"],
 													(String)dataSet.Tables["FilePath"].Rows[0]["file_name"]);
 					}
-					if (oLocation == PrideNia.Data.FixedType.Location.Remote)
+					if (oLocation == PrideNia.Data.FixedType.Location.Server)
 					{
 						strFilePath = Path.Combine((String)dataSet.Tables["FilePath"].Rows[0]["sp_sharename"],
 													(String)dataSet.Tables["FilePath"].Rows[0]["file_name"]);
@@ -299,7 +299,7 @@ where file_id = kw_file_id and kw_id = ed_kw_id and kw_id = @KnowID
 		{
 			try
 			{
-				String strThumbnailPathFull = Path.Combine(GetSpacePath(intSpaceID, connectTo), "image");
+				String strThumbnailPathFull = Path.Combine(GetSpacePath(intSpaceID, connectTo), "Image");
 				strThumbnailPathFull = Path.Combine(strThumbnailPathFull, Path.ChangeExtension(GetFileName(longKnowID), ".bmp"));
 				return (strThumbnailPathFull);
 			}
@@ -708,7 +708,7 @@ where ug_gp_id = 1 and ug_us_id = @UserID";
 			}
 			else if (clsTreeNode.RootNodeIsServer(tn))
 			{
-				clsAdoOdcConnection clsAdoOdcConnection = new clsAdoOdcConnection(PrideNia.Data.FixedType.Location.Remote);
+				clsAdoOdcConnection clsAdoOdcConnection = new clsAdoOdcConnection(PrideNia.Data.FixedType.Location.Server);
 				if (clsAdoOdcConnection.GetSqlConnection() == null)
 				{
 					return false;

@@ -3,7 +3,7 @@ using System.Data.SqlClient;
 
 
 using System.Windows.Forms;
-using PrideNia.Data.FixedType;
+using static PrideNia.Data.FixedType;
 
 namespace PrideNia.ConnectInfo
 {
@@ -83,7 +83,7 @@ namespace PrideNia.ConnectInfo
                 }
             }
             //Client
-            else if (oLocation == Location.Client)
+            else if (oLocation == Location.Local)
             {
                 // The client always uses its own machine name with the fixed MIVOLIX instance and
                 // ignores the registry machine and instance values.
@@ -114,7 +114,7 @@ namespace PrideNia.ConnectInfo
             }
             else
             {
-                if (oLocation == Location.Client)
+                if (oLocation == Location.Local)
                 {
                     this.sqlCon.ConnectionString = string.Format(szConInst, STR_DBUSER, System.Environment.MachineName, "MIVOLIX", oOpRegistry.DbName, STR_DBPWD);
                     blConOK = true;

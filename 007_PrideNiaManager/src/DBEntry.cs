@@ -8,8 +8,6 @@ using System.Drawing.Imaging;
 using Microsoft.Win32;
 using Acrobat;
 using JalviVio;
-using PrideNiaCommon;
-using PrideNiaDatLib;
 
 namespace PrideNia.Manager
 {
@@ -1577,7 +1575,7 @@ namespace PrideNia.Manager
 			if( IsImage(fullPath) == 0 ) return;
 			FileInfo fi  = new FileInfo(fullPath);
 			string fname = fi.Name.Substring(0,fi.Name.Length-fi.Extension.Length);
-			string fthm  = fi.DirectoryName + @"\image\" + fname + ".bmp";
+			string fthm  = fi.DirectoryName + @"\Image\" + fname + ".bmp";
 
 		  Image cImage = GetThumbnail(fullPath);
 			if( cImage != null )

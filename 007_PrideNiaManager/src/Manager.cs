@@ -5,11 +5,8 @@ using System.Windows.Forms;
 using System.Data.SqlClient;
 using Acrobat;
 using System.Net.NetworkInformation;
-using PrideNiaDB;
 using System.Data;
 using JalviVio;
-using PrideNia_Cryption;
-using PrideNiaHistory;
 
 
 namespace PrideNia.Manager

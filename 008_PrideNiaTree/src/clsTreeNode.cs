@@ -240,7 +240,7 @@ namespace PrideNia.Tree
 
             NodeProperty nodepro = new NodeProperty();
             nodepro = (PrideNia.Data.NodeProperty)tn.Tag;
-            if (nodepro.NodeType == FixedType.Node.ServerCheckOut || nodepro.NodeType == FixedType.Node.LocalCheckOut)
+            if (nodepro.NodeType == FixedType.Node.CheckOutServer || nodepro.NodeType == FixedType.Node.CheckOutLocal)
                 return true;
 
             return false;
@@ -259,7 +259,7 @@ namespace PrideNia.Tree
 
             NodeProperty nodepro = new NodeProperty();
             nodepro = (PrideNia.Data.NodeProperty)tn.Tag;
-            if (nodepro.NodeType == FixedType.Node.ServerTrash || nodepro.NodeType == FixedType.Node.LocalTrash)
+            if (nodepro.NodeType == FixedType.Node.ServerDust || nodepro.NodeType == FixedType.Node.LocalDust)
                 return true;
 
             return false;
@@ -279,7 +279,7 @@ namespace PrideNia.Tree
             NodeProperty nodepro = new NodeProperty();
             nodepro = (PrideNia.Data.NodeProperty)tn.Tag;
             // This is true for the space, check-out and trash roots on the server side.
-            if (nodepro.NodeType == FixedType.Node.ServerSpace || nodepro.NodeType == FixedType.Node.ServerCheckOut || nodepro.NodeType == FixedType.Node.ServerTrash)
+            if (nodepro.NodeType == FixedType.Node.ServerSpace || nodepro.NodeType == FixedType.Node.CheckOutServer || nodepro.NodeType == FixedType.Node.ServerDust)
                 return true;
 
             return false;
@@ -299,7 +299,7 @@ namespace PrideNia.Tree
             NodeProperty nodepro = new NodeProperty();
             nodepro = (PrideNia.Data.NodeProperty)tn.Tag;
             // This is true for the space, check-out and trash roots on the local side.
-            if (nodepro.NodeType == FixedType.Node.LocalSpace || nodepro.NodeType == FixedType.Node.LocalCheckOut || nodepro.NodeType == FixedType.Node.LocalTrash)
+            if (nodepro.NodeType == FixedType.Node.LocalSpace || nodepro.NodeType == FixedType.Node.CheckOutLocal || nodepro.NodeType == FixedType.Node.LocalDust)
                 return true;
 
             return false;

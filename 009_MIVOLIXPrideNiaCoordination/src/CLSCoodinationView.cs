@@ -3,7 +3,7 @@ using System.Data;
 using System.Data.OleDb;
 using System.Data.SqlClient;
 using PrideNia;
-using PrideNia.Data.FixedType;
+using static PrideNia.Data.FixedType;
 using PrideNia.ConnectInfo;
 using PrideNia.Manager;
 using PrideNia.AdoReadData;

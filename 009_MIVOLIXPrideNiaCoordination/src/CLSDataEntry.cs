@@ -4,7 +4,7 @@ using System.Data.SqlClient;
 using PrideNia;
 using PrideNia.ConnectInfo;
 using PrideNia.Manager;
-using PrideNia.Data.FixedType;
+using static PrideNia.Data.FixedType;
 using PrideNia.History;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -62,7 +62,7 @@ namespace MIVOLIX.PrideNia.Coordination
 				}
 				// The history uses the same name rule as SetProperty: the file name without its
 				// extension when DataName is empty.
-				this.AddHistory(sqlCon,sqlTran,(int)entryData.Master.ID,(int)entryData.Task.ID,dataName,entryData.Server);
+				this.AddHistory(sqlCon,null,(int)entryData.Master.ID,(int)entryData.Task.ID,dataName,entryData.Server);
 
 				if(sqlCon.State == ConnectionState.Open)
 					sqlCon.Close();
@@ -226,7 +226,7 @@ namespace MIVOLIX.PrideNia.Coordination
 			int svr = 0;
 			if(Svr) svr = 1;
 
-			ado_h.Insert(user_id,clsAdoHistory.Status.Add,history_value,sqlTran,svr);
+			ado_h.Insert(user_id,clsAdoHistory.Status.Entry,history_value,sqlTran,svr);
 		}
 	}
 	

@@ -1,0 +1,27 @@
+using System;
+using System.Linq;
+
+namespace PrideNia.Examples
+{
+	/// <summary>
+	/// Runs one library's example: the first argument names the library, the rest go to its example.
+	/// </summary>
+	public static class Program
+	{
+		[STAThread]
+		public static int Main(string[] args)
+		{
+			string[] rest = args.Length > 1 ? new ArraySegment<string>(args, 1, args.Length - 1).ToArray() : new string[0];
+			switch (args.Length > 0 ? args[0] : "")
+			{
+				case "PrideNiaEnc": return EncExample.Run(rest);
+				case "JalviVio": return ExifExample.Run(rest);
+				case "PrideNia.Tree": return TreeExample.Run(rest);
+				case "PrideNia.ConnectInfo": return ConnectInfoExample.Run(rest);
+				case "PrideNia.Data": return DataExample.Run(rest);
+			}
+			Console.Error.WriteLine("usage: Examples.exe <PrideNiaEnc|JalviVio|PrideNia.Tree|PrideNia.ConnectInfo|PrideNia.Data> [arguments]");
+			return 2;
+		}
+	}
+}
