@@ -19,8 +19,10 @@ namespace PrideNia.Examples
 				case "PrideNia.Tree": return TreeExample.Run(rest);
 				case "PrideNia.ConnectInfo": return ConnectInfoExample.Run(rest);
 				case "PrideNia.Data": return DataExample.Run(rest);
+				case "MIVOLIX.PrideNia.Coordination": return CoordinationExample.Run(rest);
+				case "Setup": return Setup.Run(rest);
 			}
-			Console.Error.WriteLine("usage: Examples.exe <PrideNiaEnc|JalviVio|PrideNia.Tree|PrideNia.ConnectInfo|PrideNia.Data> [arguments]");
+			Console.Error.WriteLine("usage: Examples.exe <Setup|MIVOLIX.PrideNia.Coordination|PrideNiaEnc|JalviVio|PrideNia.Tree|PrideNia.ConnectInfo|PrideNia.Data> [arguments]");
 			return 2;
 		}
 	}

@@ -23,7 +23,7 @@ namespace PrideNia.History
 		private string m_szInstance;
 
 		private const string STR_DBUSER = "MIVOLIX_PrideNiaUser";
-		private const string STR_DBPWD = "<DB_PASSWORD>";
+		private const string STR_DBPWD = "YOUR_DB_PASSWORD";
 
 		public clsDBAccess()
 		{

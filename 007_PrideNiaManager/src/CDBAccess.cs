@@ -13,7 +13,7 @@ namespace PrideNia.Manager
 		private const string ODC_CONNECTIONSTRING3 = ";integrated security=SSPI;persist security info=False;workstation id=";
 		private const string ODC_CONNECTIONSTRING4 = ";packet size=4096";
 		private const string STR_DBUSER = "MIVOLIX_PrideNiaUser";
-		private const string STR_DBPWD = "<DB_PASSWORD>";
+		private const string STR_DBPWD = "YOUR_DB_PASSWORD";
 		private SqlConnection m_sqlCon;
 		private string m_szMachine;
 		private string m_szDB;

@@ -1,0 +1,49 @@
+using System;
+using System.Data.SqlClient;
+using System.IO;
+using System.Text.RegularExpressions;
+using Microsoft.Win32;
+using PrideNia.ConnectInfo;
+using PrideNia.Data;
+
+namespace PrideNia.Examples
+{
+	/// <summary>
+	/// What the installer and the administrator leave on the host's machine: the registry values pointing
+	/// at this machine, the FileBoxes' folders, and seed.sql loaded into the local and the server database.
+	/// </summary>
+	public static class Setup
+	{
+		public const string DbName = "PrideNia";
+		public static readonly string StorageRoot = Path.Combine(Path.GetTempPath(), "PrideNia");
+
+		public static int Run(string[] args)
+		{
+			Registry.LocalMachine.CreateSubKey(@"Software\MIVOLIX\i-Space\DBSettings").SetValue("DB", DbName);
+			Registry.LocalMachine.CreateSubKey(@"Software\MIVOLIX\i-Space").SetValue("LocalInstallDir", AppDomain.CurrentDomain.BaseDirectory);
+			OpRegistry registry = new OpRegistry();
+			registry.MachineName = "localhost";
+			registry.SQLInstance = "";
+
+			if (Directory.Exists(StorageRoot))
+				Directory.Delete(StorageRoot, true);
+			foreach (string folder in new[] { "Local/eigyo", "Local/somu", "Server/eigyo", "Server/somu" })
+				Directory.CreateDirectory(Path.Combine(StorageRoot, folder));
+
+			string seed = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "seed.sql"))
+				.Replace("$(StorageRoot)", StorageRoot.TrimEnd('/'))
+				.Replace("$(LoginUser)", Environment.UserName);
+			foreach (FixedType.Location location in new[] { FixedType.Location.Local, FixedType.Location.Server })
+			{
+				SqlConnection con = new clsAdoOdcConnection(location).GetSqlConnection();
+				con.Open();
+				foreach (string batch in Regex.Split(seed, @"^GO\s*$", RegexOptions.Multiline))
+					if (batch.Trim() != "")
+						new SqlCommand(batch, con).ExecuteNonQuery();
+				con.Close();
+				Console.WriteLine(location + " database seeded: " + con.DataSource + " " + con.Database);
+			}
+			return 0;
+		}
+	}
+}
