@@ -19,10 +19,13 @@ namespace PrideNia.Examples
 				case "PrideNia.Tree": return TreeExample.Run(rest);
 				case "PrideNia.ConnectInfo": return ConnectInfoExample.Run(rest);
 				case "PrideNia.Data": return DataExample.Run(rest);
+				case "PrideNia.History": return HistoryExample.Run(rest);
 				case "MIVOLIX.PrideNia.Coordination": return CoordinationExample.Run(rest);
+				case "PrideNia.AdoReadData": return AdoReadDataExample.Run(rest);
+				case "PrideNia.Manager": return ManagerExample.Run(rest);
 				case "Setup": return Setup.Run(rest);
 			}
-			Console.Error.WriteLine("usage: Examples.exe <Setup|MIVOLIX.PrideNia.Coordination|PrideNiaEnc|JalviVio|PrideNia.Tree|PrideNia.ConnectInfo|PrideNia.Data> [arguments]");
+			Console.Error.WriteLine("usage: Examples.exe <library name|Setup> [arguments]");
 			return 2;
 		}
 	}

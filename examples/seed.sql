@@ -49,6 +49,10 @@ INSERT INTO dbc_space_group (sg_sp_id, sg_gp_id, sg_accs) VALUES (1, 2, 3)
 INSERT INTO dbc_space_group (sg_sp_id, sg_gp_id, sg_accs) VALUES (1, 3, 1)
 INSERT INTO dbc_space_group (sg_sp_id, sg_gp_id, sg_accs) VALUES (2, 1, 4)
 INSERT INTO dbc_space_group (sg_sp_id, sg_gp_id, sg_accs) VALUES (2, 2, 1)
+-- FileBox 3 経理部 for the folder registration (EntryDir): its folders end with a separator, as the installer stores them.
+INSERT INTO dbc_space (sp_name, sp_localpath, sp_sharename, sp_masternm) VALUES (N'経理部', N'$(StorageRoot)/Local/keiri/', N'$(StorageRoot)/Server/keiri/', NULL)
+INSERT INTO dbc_space_group (sg_sp_id, sg_gp_id, sg_accs) VALUES (3, 1, 4)
+INSERT INTO dbc_space_group (sg_sp_id, sg_gp_id, sg_accs) VALUES (3, 2, 3)
 GO
 
 -- Masters 1 未設定, 2 顧客, 3 役員 (administrators only) in 営業部; 4 未設定 in 総務部.
@@ -67,6 +71,10 @@ INSERT INTO dbc_master_group (mg_master_id, mg_gp_id, mg_accs) VALUES (3, 2, 0)
 INSERT INTO dbc_master_group (mg_master_id, mg_gp_id, mg_accs) VALUES (4, 1, 4)
 INSERT INTO dbc_master_group (mg_master_id, mg_gp_id, mg_accs) VALUES (4, 2, 1)
 INSERT INTO dbc_attribute_master (am_master_id, am_fax) VALUES (2, N'0312345678')
+-- Master 5 未設定 in 経理部.
+INSERT INTO dbc_master (master_cd, master_name, master_sp_id, master_info) VALUES (N'', N'未設定', 3, N'')
+INSERT INTO dbc_master_group (mg_master_id, mg_gp_id, mg_accs) VALUES (5, 1, 4)
+INSERT INTO dbc_master_group (mg_master_id, mg_gp_id, mg_accs) VALUES (5, 2, 3)
 GO
 
 -- Tasks 1 見積 with its sub-task 2 見積回答, the fax definition tasks 3 and 4 in 営業部; 5 庶務 in 総務部.
@@ -75,6 +83,9 @@ INSERT INTO dbc_task (tk_tasknm, tk_sp_id, tk_subid, tk_memo) VALUES (N'見積�
 INSERT INTO dbc_task (tk_tasknm, tk_sp_id, tk_subid, tk_memo) VALUES (N'Fax送信システム定義', 1, NULL, N'')
 INSERT INTO dbc_task (tk_tasknm, tk_sp_id, tk_subid, tk_memo) VALUES (N'Fax受信システム定義', 1, NULL, N'')
 INSERT INTO dbc_task (tk_tasknm, tk_sp_id, tk_subid, tk_memo) VALUES (N'庶務', 2, NULL, N'')
+-- The fax definition tasks 6 and 7 of 経理部.
+INSERT INTO dbc_task (tk_tasknm, tk_sp_id, tk_subid, tk_memo) VALUES (N'Fax送信システム定義', 3, NULL, N'')
+INSERT INTO dbc_task (tk_tasknm, tk_sp_id, tk_subid, tk_memo) VALUES (N'Fax受信システム定義', 3, NULL, N'')
 GO
 
 -- Applications: 1 テキストファイル for .txt.

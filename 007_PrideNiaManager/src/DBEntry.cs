@@ -1011,7 +1011,7 @@ namespace PrideNia.Manager
       if (!di.Exists) di.Create();
 
       szTergetPath = szTergetPath + @"\" + szTargetFileName;
-      szTergetImagePath = szTergetImagePath + @"\Image\" + szTargetName + ".bmp";
+      szTergetImagePath = Path.Combine(szTergetImagePath, "Image", szTargetName + ".bmp");
 
       return szTergetPath;
     }
@@ -1575,7 +1575,7 @@ namespace PrideNia.Manager
 			if( IsImage(fullPath) == 0 ) return;
 			FileInfo fi  = new FileInfo(fullPath);
 			string fname = fi.Name.Substring(0,fi.Name.Length-fi.Extension.Length);
-			string fthm  = fi.DirectoryName + @"\Image\" + fname + ".bmp";
+			string fthm  = Path.Combine(fi.DirectoryName, "Image", fname + ".bmp");
 
 		  Image cImage = GetThumbnail(fullPath);
 			if( cImage != null )
