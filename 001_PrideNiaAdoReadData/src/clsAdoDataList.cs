@@ -537,7 +537,7 @@ namespace PrideNia.AdoReadData
 			//‘I‘ð‚µ‚½ƒ^ƒXƒN‚ÌƒAƒbƒvƒf[ƒg‰Â”\ƒtƒ@ƒCƒ‹‚ğ•\¦‚·‚é
 			strAllDataSQL = "select * from (" + strAllDataSQL + ") as all_datalist " + 
 				"where kw_master_id = @MasterID and datepart(year, file_update) = @Year " +
-				"order by file_id";
+				"and " + access.MakeStringAbleToReadMaster(intLoginUserID) + " order by file_id";
 
 			try
 			{
@@ -575,7 +575,7 @@ namespace PrideNia.AdoReadData
 			//‘I‘ð‚µ‚½ƒ^ƒXƒN‚ÌƒAƒbƒvƒf[ƒg‰Â”\ƒtƒ@ƒCƒ‹‚ğ•\¦‚·‚é
 			strAllDataSQL = "select * from (" + strAllDataSQL + ") as all_datalist " + 
 				"where kw_master_id = @MasterID and datepart(year, file_update) = @Year " + 
-				"and datepart(month, file_update) = @Month order by file_id";
+				"and datepart(month, file_update) = @Month and " + access.MakeStringAbleToReadMaster(intLoginUserID) + " order by file_id";
 
 			try
 			{

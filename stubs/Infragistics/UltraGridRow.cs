@@ -40,13 +40,17 @@ namespace Infragistics.Win.UltraWinGrid
 		public DataRow ListObject { get; }
 		public CellsCollection Cells { get; }
 
-		/// <summary>Writes the cells' values back into the row (an image cell takes its image).</summary>
+		/// <summary>Writes the changed cells' values back into the row (an image cell takes its image, as bytes in a
+		/// byte[] column); unchanged cells are left alone, as the grid does, so read-only columns are not written.</summary>
 		public bool Update()
 		{
 			foreach (KeyValuePair<string, UltraGridCell> cell in Cells.All)
 			{
 				object value = cell.Value.Appearance.Image ?? cell.Value.Value;
-				if (ListObject.Table.Columns[cell.Key].DataType.IsInstanceOfType(value) || value == System.DBNull.Value)
+				System.Type type = ListObject.Table.Columns[cell.Key].DataType;
+				if (value is Image image && type == typeof(byte[]))
+					value = new ImageConverter().ConvertTo(image, typeof(byte[]));
+				if (!Equals(ListObject[cell.Key], value) && (type.IsInstanceOfType(value) || value == System.DBNull.Value))
 					ListObject[cell.Key] = value;
 			}
 			return true;
