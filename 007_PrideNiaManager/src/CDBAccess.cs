@@ -278,7 +278,8 @@ namespace PrideNia.Manager
 				// read it under that name.
 				ada.Fill(ds, "dbc_user");
 			}
-			catch(Exception ex)
+			// EntryDir's 中断 aborts its worker thread, also in here: that abort goes on up, with no message box.
+			catch(Exception ex) when (!(ex is System.Threading.ThreadAbortException))
 			{
 				MessageBox.Show(ex.Message, "確認", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 			}
@@ -307,7 +308,7 @@ namespace PrideNia.Manager
 			{
 				ada.Fill(ds, "dbc_apkanri");
 			}
-			catch(Exception ex)
+			catch(Exception ex) when (!(ex is System.Threading.ThreadAbortException))
 			{
 				MessageBox.Show(ex.Message, "確認", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 			}
