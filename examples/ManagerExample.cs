@@ -27,8 +27,7 @@ namespace PrideNia.Examples
 			Form main = new Form { Text = "Document Storage", Width = 640, Height = 480 };
 			main.Show();
 
-			// EntryDir: the administrator made 経理部's folder; 見積 (with 回答 below it) and 請求 become tasks.
-			Directory.CreateDirectory(Path.Combine(Setup.StorageRoot, "Local/keiri"));
+			// EntryDir: 見積 (with 回答 below it) and 請求 become tasks.
 			string src = Path.Combine(Path.GetTempPath(), "pn-import");
 			if (Directory.Exists(src))
 				Directory.Delete(src, true);

@@ -27,7 +27,7 @@ namespace PrideNia.Examples
 
 			if (Directory.Exists(StorageRoot))
 				Directory.Delete(StorageRoot, true);
-			foreach (string folder in new[] { "Local/eigyo", "Local/somu", "Server/eigyo", "Server/somu" })
+			foreach (string folder in new[] { "Local/eigyo", "Local/somu", "Local/keiri", "Server/eigyo", "Server/somu", "Server/keiri" })
 				Directory.CreateDirectory(Path.Combine(StorageRoot, folder));
 
 			string seed = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "seed.sql"))

@@ -28,8 +28,6 @@ namespace PrideNia.Tests
 		public ManagerTests()
 		{
 			Setup.Run(new string[0]);
-			foreach (string box in new[] { "Local/keiri", "Server/keiri" })
-				Directory.CreateDirectory(Path.Combine(Setup.StorageRoot, box));
 			Directory.CreateDirectory(dir);
 		}
 
