@@ -11,7 +11,7 @@ namespace PrideNia.Examples
 		[STAThread]
 		public static int Main(string[] args)
 		{
-			string[] rest = args.Length > 1 ? new ArraySegment<string>(args, 1, args.Length - 1).ToArray() : new string[0];
+			string[] rest = args.Skip(1).ToArray();
 			switch (args.Length > 0 ? args[0] : "")
 			{
 				case "PrideNiaEnc": return EncExample.Run(rest);
