@@ -326,22 +326,18 @@ namespace PrideNia.Manager
     {
       if ( btnCancel.Text.Equals( "中断" ) )
       {
-        // Suspending keeps the worker from adding more files while the question is open.
-        m_entryThread.Suspend();
+        // The worker waits before its next commit while the question is open, so it adds no more files.
+        m_entryRun.Reset();
         DialogResult dlg = MessageBox.Show( this, "登録処理を中断します。", "確認", MessageBoxButtons.YesNo );
         
         if ( dlg == DialogResult.Yes )
         {
-          // Setting this before Close stops the Closing handler from asking a second time.
+          // Setting this before Close stops the Closing handler from asking a second time, and ends
+          // the worker where it waits.
           this.m_bCancel = true;
-          // The thread must be resumed before Abort, because aborting a suspended thread raises
-          // ThreadStateException.
-          m_entryThread.Resume();
-          m_entryThread.Abort();
           this.Close();
         }
-        else
-          m_entryThread.Resume();
+        m_entryRun.Set();
         return;
       }
       this.Close();
@@ -540,6 +536,8 @@ namespace PrideNia.Manager
       // For example, 12 registered files gives "12個のファイルを登録しました。".
       szResult = string.Format( "{0}個のファイルを登録しました。", m_nCount.ToString() );
       MessageBox.Show( this, szResult, "確認", MessageBoxButtons.OK, MessageBoxIcon.Information );
+      // The run is over: the Closing handler has nothing left to ask.
+      this.m_bCancel = true;
       this.Close();
     }
 
@@ -580,6 +578,11 @@ namespace PrideNia.Manager
           {
             entry.TaskID = nParentTask;
             entry.Insert( false );
+            // A safe point: the worker holds no lock here. It waits while the 中断 question is open,
+            // and ends after はい; the catch below rolls this file back.
+            m_entryRun.WaitOne();
+            if ( this.m_bCancel == true )
+              Thread.CurrentThread.Abort();
             m_tran.Commit();
             lblMsg.Text = strMsg;
             m_nCount++;
@@ -634,19 +637,14 @@ namespace PrideNia.Manager
       // Asks only while the worker is running and no cancel has been chosen yet.
       if ( !m_bCancel && this.m_entryThread.IsAlive )
       {
-        m_entryThread.Suspend();
+        m_entryRun.Reset();
         DialogResult dlg = MessageBox.Show( this, "登録処理を中断します。", "確認", MessageBoxButtons.YesNo );
 
         if ( dlg != DialogResult.Yes )
-        {
           e.Cancel = true;
-          m_entryThread.Resume();
-        }
         else
-        {
-          m_entryThread.Resume();
-          m_entryThread.Abort();
-        }
+          m_bCancel = true;
+        m_entryRun.Set();
       }
     }
 
@@ -664,6 +662,7 @@ namespace PrideNia.Manager
     private DataSet m_dsSpace;
     private DBEntry m_entry;
     private Thread m_entryThread;
+    private ManualResetEvent m_entryRun = new ManualResetEvent( true );
     private bool m_bCancel = false;
     private int m_nCount = 0;
 

@@ -21,13 +21,14 @@ namespace PrideNia.Tests
 	{
 		private readonly string dir = Path.Combine(Path.GetTempPath(), "pn-manager-" + Guid.NewGuid().ToString("N"));
 		private readonly MessageBoxes boxes = new MessageBoxes();
-		private readonly SqlConnection local = Open(0);
+		private readonly SqlConnection local;
 		private SqlTransaction tran;
 		private readonly Form owner = new Form();
 
 		public ManagerTests()
 		{
 			Setup.Run(new string[0]);
+			local = Open(0);
 			Directory.CreateDirectory(dir);
 		}
 
@@ -294,30 +295,40 @@ namespace PrideNia.Tests
 		}
 
 		[Fact]
-		public void EntryDirOnTheServerStopsOnCancel()
+		public void EntryDirOnTheServerGoesOnAfterNoAndStopsAfterYes()
 		{
 			for (int i = 0; i < 300; i++)
 				MakeFile("many/束/" + i + ".txt");
-			boxes.Answer = DialogResult.Yes;
 			EntryDir form = new EntryDir { DBConnectTo = 0, SelectedSpace = 3 };
 			User(() =>
 			{
 				C<RadioButton>(form, "radioServer").Checked = true;
 				C<TextBox>(form, "txtDir").Text = Path.Combine(dir, "many");
 				C<Button>(form, "btnOK").PerformClick();
-				User(() => C<Button>(form, "btnCancel").PerformClick(), () => C<Label>(form, "lblMsg").Text != "");
+				Label msg = C<Label>(form, "lblMsg");
+				Button cancel = C<Button>(form, "btnCancel");
+				// Each step once the worker has registered another file.
+				var steps = new System.Collections.Generic.Queue<Action>(new Action[]
+				{
+					() => { boxes.Answer = DialogResult.Cancel; cancel.PerformClick(); }, // 中断, いいえ: the worker goes on
+					() => form.Close(), // the close box asks too; いいえ keeps the dialog open
+					() => { boxes.Answer = DialogResult.Yes; cancel.PerformClick(); }, // 中断, はい
+				});
+				string shown = "";
+				Action step = null;
+				step = () => User(() => { steps.Dequeue()(); shown = msg.Text; if (steps.Count > 0) step(); }, () => msg.Text != shown);
+				step();
 			});
 			form.ShowDialog();
-			// The aborted worker ends without another message box.
+			// The stopped worker ends without another message box.
 			Thread worker = (Thread)typeof(EntryDir).GetField("m_entryThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
-			for (int i = 0; i < 500 && worker.IsAlive; i++)
+			while (worker.IsAlive)
 			{
 				Application.DoEvents();
 				Thread.Sleep(20);
 			}
 
-			Assert.False(worker.IsAlive);
-			Assert.Equal(new[] { "登録処理を中断します。" }, boxes.Texts);
+			Assert.Equal(Enumerable.Repeat("登録処理を中断します。", 3), boxes.Texts);
 			using (SqlConnection server = Open(1))
 			{
 				int count = (int)Sql(server, "SELECT COUNT(*) FROM dbc_know WHERE kw_sp_id = 3");
