@@ -514,6 +514,7 @@ where ai_kw_id = @KnowID order by file_id";
 					}
 					return false;
 				}
+				return false;
 			}
 			catch (Exception se)
 			{
@@ -737,10 +738,9 @@ where ug_gp_id = 1 and ug_us_id = @UserID";
 				adapter.SelectCommand = new SqlCommand(strSelectMasterGroup, conDataInfo);
 				adapter.SelectCommand.Parameters.Add("@UserID", SqlDbType.Int);
 				adapter.SelectCommand.Parameters["@UserID"].Value = intUserID;
-				// tranDataInfo belongs to the instance connection. If it is set, assigning it to a
-				// command on this separate connection makes the query fail, and the failure is
-				// shown as a warning.
-				if (tranDataInfo != null)
+				// tranDataInfo belongs to the instance connection, so it is attached only when it
+				// belongs to this separate connection too.
+				if (tranDataInfo != null && tranDataInfo.Connection == conDataInfo)
 				{
 					// DBトランザクション付加
 					adapter.SelectCommand.Transaction = tranDataInfo;
@@ -1244,12 +1244,13 @@ where ug_gp_id = 1 and ug_us_id = @UserID";
 						if (File.Exists(strFilePath))
 						{
 							FileStream objFileStream = new FileStream(strFilePath, FileMode.Open, FileAccess.Read);
-							// The stream is closed after FromStream. GDI+ can need the source
-							// stream for the image's lifetime, so drawing the cell image later may
-							// depend on that stream.
-							oUltraGridRow.Cells["thumbnail"].Appearance.Image = Image.FromStream(objFileStream);
-							oUltraGridRow.Update();
+							// GDI+ can need the source stream for the image's lifetime, so the image
+							// is read from a copy in memory that stays with it, and the file is closed.
+							MemoryStream objMemoryStream = new MemoryStream();
+							objFileStream.CopyTo(objMemoryStream);
 							objFileStream.Close();
+							oUltraGridRow.Cells["thumbnail"].Appearance.Image = Image.FromStream(objMemoryStream);
+							oUltraGridRow.Update();
 						}
 					}
 					else

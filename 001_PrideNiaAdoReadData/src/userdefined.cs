@@ -219,7 +219,7 @@ namespace PrideNia.AdoReadData
 				"where master_id = mg_master_id " +
 				"and master_sp_id = @SpaceID and mg_accs <> 0 " +
 				"and mg_gp_id in (select distinct ug_gp_id from dbc_user_group where ug_us_id = @LoginUserID)) as master_list where " +
-				"kw_master_id = master_id and " +
+				"ed_kw_id = kw_id and kw_master_id = master_id and " +
 				"kw_del_flag = 0 and " +
 				"kw_sp_id = @SpaceID " +
 				"and kw_us_id = @UserID " +
@@ -327,7 +327,7 @@ namespace PrideNia.AdoReadData
 				"where master_id = mg_master_id " +
 				"and master_sp_id = @SpaceID and mg_accs <> 0 " +
 				"and mg_gp_id in (select distinct ug_gp_id from dbc_user_group where ug_us_id = @LoginUserID)) as master_list where " +
-				"kw_master_id = master_id and " +
+				"ed_kw_id = kw_id and kw_master_id = master_id and " +
 				"kw_del_flag = 0 and " +
 				"kw_sp_id = @SpaceID and kw_ap_id = @AppID order by master_name";
 
@@ -438,7 +438,7 @@ namespace PrideNia.AdoReadData
 
 			string strTemp = "";
 
-			if(GetDataView.Table.Rows.Count > 0)
+			if(GetDataView != null && GetDataView.Table.Rows.Count > 0)
 			{
 				foreach (DataRow drow in GetDataView.Table.Rows)
 				{
@@ -454,8 +454,8 @@ namespace PrideNia.AdoReadData
 			}
 			else
 			{
-				// With no readable masters the clause becomes "(kw_master_id = '0')". It still
-				// parses and matches only master id 0.
+				// With no readable masters, or when the master query failed, the clause becomes
+				// "(kw_master_id = '0')". It still parses and matches only master id 0.
 				strTemp = "(kw_master_id = '0'";
 			}
 
@@ -473,7 +473,7 @@ namespace PrideNia.AdoReadData
 
 			string strTemp = "";
 
-			if(GetDataView.Table.Rows.Count > 0)
+			if(GetDataView != null && GetDataView.Table.Rows.Count > 0)
 			{
 				foreach (DataRow drow in GetDataView.Table.Rows)
 				{
@@ -519,22 +519,26 @@ namespace PrideNia.AdoReadData
 			Shell32.SHFILEINFO shinfo = new Shell32.SHFILEINFO();
 			FileInfo	fi = new FileInfo(strFile);
 			// SHGFI_ICON is what makes the shell fill hIcon. Without it shinfo.hIcon stays zero.
+			// SHGFI_USEFILEATTRIBUTES lets the shell answer by extension, without the file.
 			if (iOpt == 0)  hImageLarge = Shell32.SHGetFileInfo(strFile, 0, 
 				ref shinfo, (uint)Marshal.SizeOf(shinfo), 
-				Shell32.SHGFI_ICON | Shell32.SHGFI_LARGEICON);
+				Shell32.SHGFI_ICON | Shell32.SHGFI_LARGEICON | Shell32.SHGFI_USEFILEATTRIBUTES);
 			else hImageSmall = Shell32.SHGetFileInfo(strFile, 0, 
 				ref shinfo, (uint)Marshal.SizeOf(shinfo), 
-				Shell32.SHGFI_ICON | Shell32.SHGFI_SMALLICON);
+				Shell32.SHGFI_ICON | Shell32.SHGFI_SMALLICON | Shell32.SHGFI_USEFILEATTRIBUTES);
 				
-			// Icon.FromHandle wraps the native handle that SHGetFileInfo put in shinfo.
-			return Icon.FromHandle(shinfo.hIcon);
+			// Icon.FromHandle does not own the native handle that SHGetFileInfo put in shinfo,
+			// so the icon is cloned and the handle destroyed.
+			Icon icon = (Icon)Icon.FromHandle(shinfo.hIcon).Clone();
+			Shell32.DestroyIcon(shinfo.hIcon);
+			return icon;
 		}
 
 
 	}
 
 	/// <summary>
-	/// P/Invoke declarations for shell32.dll.
+	/// P/Invoke declarations for shell32.dll, and user32.dll's DestroyIcon for the icons it returns.
 	/// </summary>
 	internal class Shell32
 	{
@@ -564,6 +568,7 @@ namespace PrideNia.AdoReadData
 		public const uint SHGFI_LARGEICON = 0x000000000;     // get large icon
 		public const uint SHGFI_SMALLICON = 0x000000001;     // get small icon
 		public const uint SHGFI_ICON = 0x000000100;    // get icon
+		public const uint SHGFI_USEFILEATTRIBUTES = 0x000000010;     // use passed dwFileAttribute
 		[DllImport("shell32.dll")]
 		public static extern IntPtr SHGetFileInfo(
 			string pszPath,
@@ -571,5 +576,7 @@ namespace PrideNia.AdoReadData
 			ref SHFILEINFO psfi,
 			uint cbFileInfo,
 			uint uFlags);
+		[DllImport("user32.dll")]
+		public static extern bool DestroyIcon(IntPtr hIcon);
 	}
 }

@@ -104,6 +104,11 @@ namespace PrideNia.Tests
 			Assert.Equal("(kw_master_id = '1' or kw_master_id = '2')", access.MakeStringAbleToReadMaster(3));
 			Assert.Equal("(kw_master_id = '1' or kw_master_id = '2')", access.MakeStringAbleToReadMaster(2, 1));
 			Assert.Empty(boxes.Texts);
+			// The server is down: the master query fails (a box), and no master is readable.
+			clsCheckAccessLevel down = new clsCheckAccessLevel(new SqlConnection(new SqlConnectionStringBuilder(con.ConnectionString) { DataSource = "127.0.0.1,1", ConnectTimeout = 2 }.ConnectionString));
+			Assert.Equal("(kw_master_id = '0')", down.MakeStringAbleToReadMaster(1));
+			Assert.Equal("(kw_master_id = '0')", down.MakeStringAbleToReadMaster(1, 1));
+			Assert.Equal(2, boxes.Texts.Count);
 		}
 
 		[Fact]
@@ -113,12 +118,17 @@ namespace PrideNia.Tests
 			Assert.Equal(new[] { true, true, false }, new[] { info.CheckOut(1), info.CheckOutByUser(1, 1), info.CheckOutByOtherUser(1, 1) });
 			Assert.Equal(new[] { false, true }, new[] { info.CheckOutByUser(1, 2), info.CheckOutByOtherUser(1, 2) });
 			Assert.Equal(new[] { false, false, false }, new[] { info.CheckOut(3), info.CheckOutByUser(3, 1), info.CheckOutByOtherUser(3, 1) });
+			Assert.False(info.CheckOutByOtherUser(99, 1));
 			Assert.Equal(new[] { 4, 0, 1, 0 }, new[] { info.GetAccessLevel(3, 1), info.GetAccessLevel(3, 2), info.GetAccessLevel(1, 3), info.GetAccessLevel(99, 1) });
 			Assert.Equal(new[] { 4, 3, 1, 0 }, new[] { info.GetAccessLevelToSpace(1, 1), info.GetAccessLevelToSpace(1, 2), info.GetAccessLevelToSpace(1, 3), info.GetAccessLevelToSpace(2, 3) });
 			Assert.Equal(new[] { 4, 3, 0, 0 }, new[] { info.GetAccessLevelToMaster(1, 1), info.GetAccessLevelToMaster(1, 2), info.GetAccessLevelToMaster(3, 2), info.GetAccessLevelToMaster(3, 3) });
 			Assert.Equal(new[] { true, false }, new[] { info.adminGroupUser(1), info.adminGroupUser(2) });
 			Func<FixedType.Node, bool> admin = kind => info.adminGroupUser(TreeExample.Node("root", kind, 0, TreeExample.Node("営業部", FixedType.Node.Space, 1)).Nodes[0]);
 			Assert.Equal(new[] { true, true, false }, new[] { admin(FixedType.Node.LocalSpace), admin(FixedType.Node.ServerDust), admin(FixedType.Node.Space) });
+			con.Open();
+			info.Transaction = con.BeginTransaction();
+			Assert.True(admin(FixedType.Node.LocalSpace));
+			con.Close();
 			Assert.Empty(boxes.Texts);
 		}
 
@@ -175,6 +185,7 @@ namespace PrideNia.Tests
 			Assert.Equal("1", Ids(false, false, false, l => l.ByMasterYearMonth(1, 2, 2023, 4)));
 			Assert.Equal("", Ids(false, false, false, l => l.ByMasterYearMonth(1, 2, 2023, 5)));
 			Assert.Equal("", Ids(false, false, false, l => l.ByMasterYear(2, 3, DateTime.Now.Year)));
+			Assert.Equal("", Ids(false, false, false, l => l.ByMasterYearMonth(2, 3, DateTime.Now.Year, DateTime.Now.Month)));
 			Assert.Empty(boxes.Texts);
 		}
 
