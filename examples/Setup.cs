@@ -15,11 +15,17 @@ namespace PrideNia.Examples
 	public static class Setup
 	{
 		public const string DbName = "PrideNia";
+		// The database login, the one that stubs/SqlServer/settings.json accepts.
+		public const string DbUser = "MIVOLIX_PrideNiaUser";
+		public const string DbPassword = "YOUR_DB_PASSWORD";
 		public static readonly string StorageRoot = Path.Combine(Path.GetTempPath(), "PrideNia");
 
 		public static int Run(string[] args)
 		{
-			Registry.LocalMachine.CreateSubKey(@"Software\MIVOLIX\i-Space\DBSettings").SetValue("DB", DbName);
+			RegistryKey settings = Registry.LocalMachine.CreateSubKey(@"Software\MIVOLIX\i-Space\DBSettings");
+			settings.SetValue("DB", DbName);
+			settings.SetValue("User", DbUser);
+			settings.SetValue("Password", DbPassword);
 			Registry.LocalMachine.CreateSubKey(@"Software\MIVOLIX\i-Space").SetValue("LocalInstallDir", AppDomain.CurrentDomain.BaseDirectory);
 			OpRegistry registry = new OpRegistry();
 			registry.MachineName = "localhost";

@@ -6,28 +6,34 @@ using System.Windows.Forms;
 namespace PrideNia.ConnectInfo
 {
 	/// <summary>
-	/// Database name comes from the machine-wide key; machine and instance are per user.
+	/// Database name and login come from the machine-wide key; machine and instance are per user.
 	/// </summary>
 	public class OpRegistry
 	{
 		private const string REGISTRY_KEY = @"Software\MIVOLIX\i-Space\DBSettings";
 
-		private string m_SQLInstance;
-		private string m_DB;
-		private string m_Machine;
+		private string m_SQLInstance = "";
+		private string m_DB = "";
+		private string m_Machine = "";
+		private string m_User = "";
+		private string m_Password = "";
 
 		public OpRegistry()
 		{
+			RegistryKey oRegKey = null;
+			RegistryKey oRegKeyMachine = null;
 			try
 			{
-				RegistryKey oRegKey = Registry.LocalMachine.OpenSubKey(REGISTRY_KEY, false); 
+				oRegKey = Registry.LocalMachine.OpenSubKey(REGISTRY_KEY, false); 
 				// CreateSubKey makes the per-user key if absent, so a missing user key yields
 				// empty values rather than an error.
-				RegistryKey oRegKeyMachine = Registry.CurrentUser.CreateSubKey(REGISTRY_KEY);   
+				oRegKeyMachine = Registry.CurrentUser.CreateSubKey(REGISTRY_KEY);   
 
 				// If the machine-wide key is absent, OpenSubKey returns null, this throws, and all
-				// three fields stay null.
+				// fields stay empty.
 				this.m_DB = (string) oRegKey.GetValue("DB",""); 
+				this.m_User = (string) oRegKey.GetValue("User",""); 
+				this.m_Password = (string) oRegKey.GetValue("Password",""); 
 				this.m_SQLInstance = (string) oRegKeyMachine.GetValue("SQLInstance",""); 
 				this.m_Machine = (string) oRegKeyMachine.GetValue("Machine",""); 
 
@@ -40,6 +46,8 @@ namespace PrideNia.ConnectInfo
 			} 
 			catch (Exception eErr)
 			{
+				if (oRegKey != null) oRegKey.Close(); 
+				if (oRegKeyMachine != null) oRegKeyMachine.Close(); 
                 System.Windows.Forms.MessageBox.Show(eErr.Message);
 			}
 		}
@@ -47,6 +55,16 @@ namespace PrideNia.ConnectInfo
 		public string DbName
 		{
 			get {return m_DB; }
+		}
+
+		public string DbUser
+		{
+			get {return m_User; }
+		}
+
+		public string DbPassword
+		{
+			get {return m_Password; }
 		}
 
 		

@@ -22,9 +22,6 @@ namespace PrideNia.ConnectInfo
 		private const string szCon = "pooling=false;packet size=4096;user id={0};data source={1};persist security info=True;initial catalog={2};password=\"{3}\"";
 
 
-		private const string STR_DBUSER = "MIVOLIX_PrideNiaUser";
-		private const string STR_DBPWD = "YOUR_DB_PASSWORD";
-
 		private SqlConnection sqlCon;
         private Boolean blConOK = false;
 
@@ -74,11 +71,11 @@ namespace PrideNia.ConnectInfo
                     // name alone.
                     if (oOpRegistry.SQLInstance == "")
                     {
-                        strConString = string.Format(szCon, STR_DBUSER, oOpRegistry.MachineName, oOpRegistry.DbName, STR_DBPWD);
+                        strConString = string.Format(szCon, oOpRegistry.DbUser, oOpRegistry.MachineName, oOpRegistry.DbName, oOpRegistry.DbPassword);
                     }
                     else
                     {
-                        strConString = string.Format(szConInst, STR_DBUSER, oOpRegistry.MachineName, oOpRegistry.SQLInstance, oOpRegistry.DbName, STR_DBPWD);
+                        strConString = string.Format(szConInst, oOpRegistry.DbUser, oOpRegistry.MachineName, oOpRegistry.SQLInstance, oOpRegistry.DbName, oOpRegistry.DbPassword);
                     }
                 }
             }
@@ -87,7 +84,7 @@ namespace PrideNia.ConnectInfo
             {
                 // The client always uses its own machine name with the fixed MIVOLIX instance and
                 // ignores the registry machine and instance values.
-                strConString = string.Format(szConInst, STR_DBUSER, System.Environment.MachineName, "MIVOLIX", oOpRegistry.DbName, STR_DBPWD);
+                strConString = string.Format(szConInst, oOpRegistry.DbUser, System.Environment.MachineName, "MIVOLIX", oOpRegistry.DbName, oOpRegistry.DbPassword);
             }
 			return strConString;
 		}
@@ -106,9 +103,9 @@ namespace PrideNia.ConnectInfo
                 if (oOpRegistry.MachineName != "")
                 {
                     if (oOpRegistry.SQLInstance == "")
-                        this.sqlCon.ConnectionString = string.Format(szCon, STR_DBUSER, oOpRegistry.MachineName, oOpRegistry.DbName, STR_DBPWD);
+                        this.sqlCon.ConnectionString = string.Format(szCon, oOpRegistry.DbUser, oOpRegistry.MachineName, oOpRegistry.DbName, oOpRegistry.DbPassword);
                     else
-                        this.sqlCon.ConnectionString = string.Format(szConInst, STR_DBUSER, oOpRegistry.MachineName, oOpRegistry.SQLInstance, oOpRegistry.DbName, STR_DBPWD);
+                        this.sqlCon.ConnectionString = string.Format(szConInst, oOpRegistry.DbUser, oOpRegistry.MachineName, oOpRegistry.SQLInstance, oOpRegistry.DbName, oOpRegistry.DbPassword);
                     blConOK = true;
                 }
             }
@@ -116,7 +113,7 @@ namespace PrideNia.ConnectInfo
             {
                 if (oLocation == Location.Local)
                 {
-                    this.sqlCon.ConnectionString = string.Format(szConInst, STR_DBUSER, System.Environment.MachineName, "MIVOLIX", oOpRegistry.DbName, STR_DBPWD);
+                    this.sqlCon.ConnectionString = string.Format(szConInst, oOpRegistry.DbUser, System.Environment.MachineName, "MIVOLIX", oOpRegistry.DbName, oOpRegistry.DbPassword);
                     blConOK = true;
                 }
                 else

@@ -138,7 +138,10 @@ namespace PrideNia.Tests
 		[Fact]
 		public void ConnectionStringsComeFromTheRegistry()
 		{
-			Registry.LocalMachine.CreateSubKey(@"Software\MIVOLIX\i-Space\DBSettings").SetValue("DB", "PrideNiaTest");
+			RegistryKey settings = Registry.LocalMachine.CreateSubKey(@"Software\MIVOLIX\i-Space\DBSettings");
+			settings.SetValue("DB", "PrideNiaTest");
+			settings.SetValue("User", "pn_tester");
+			settings.SetValue("Password", "pn-secret");
 			OpRegistry reg = new OpRegistry();
 			reg.MachineName = "dbhost";
 			reg.SQLInstance = "";
@@ -150,7 +153,8 @@ namespace PrideNia.Tests
 			Assert.Contains("data source=\"dbhost\\SV\";", new clsAdoOdcConnection(FixedType.Location.Server).GetSqlConnection().ConnectionString);
 			string local = new clsAdoOdcConnection(FixedType.Location.Local).GetSqlConnection().ConnectionString;
 			Assert.Contains("data source=\"" + Environment.MachineName + "\\MIVOLIX\";", local);
-			Assert.Contains("user id=MIVOLIX_PrideNiaUser;", local);
+			Assert.Contains("user id=pn_tester;", local);
+			Assert.Contains("password=\"pn-secret\"", local);
 
 			reg.MachineName = "";
 			Assert.Null(new clsAdoOdcConnection(FixedType.Location.Server).GetSqlConnection());
