@@ -98,15 +98,11 @@ namespace PrideNia.Tree
         /// <returns>指定したTreeNode以下のTreeNode型配列</returns>
         public TreeNode[] ReceiptNodeData(TreeNode tn)
         {
-            // ノードのFullPathは、"タスク管理\スペース\○○スペース\メンバリスト\..."
-            string[] tmp = tn.FullPath.Split('\\');
-
             // 渡ってきたノードの深さ(親で呼ばれている何を含めるか深さ)分の配列サイズをつくる
-            TreeNode[] tn_cls = new TreeNode[tmp.Length];
+            TreeNode[] tn_cls = new TreeNode[tn.Level + 1];
             // Fills the array from the last slot backwards, so index 0 ends up as the root and the
-            // last index as tn itself. The size comes from FullPath, so a node text containing the
-            // PathSeparator '\' adds segments, and tn.Parent runs out to null before the loop
-            // ends.
+            // last index as tn itself. The size comes from the node's Level, not from FullPath,
+            // whose PathSeparator may also stand in a node's text.
             for (int i = tn_cls.Length - 1; i >= 0; i -= 1)
             {
                 tn_cls[i] = tn;

@@ -120,6 +120,8 @@ namespace PrideNia.Tests
 			Assert.True(tree.RootNodeIsServerOrLocal(task));
 			Assert.False(tree.RootNodeIsServer(task));
 			Assert.False(tree.ExistNodeType(master, FixedType.Node.Task));
+			master.Text = "顧客\\東京";
+			Assert.Equal(3, tree.GetSpaceIdByNode(task));
 
 			foreach (var kind in new[] { FixedType.Node.CheckOutServer, FixedType.Node.CheckOutLocal, FixedType.Node.ServerDust, FixedType.Node.LocalDust })
 			{
