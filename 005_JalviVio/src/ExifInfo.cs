@@ -173,6 +173,8 @@ namespace JalviVio
 
 			// PropertyItems取得
 			propItems = img.PropertyItems;
+			// Image開放: the items are copies, so the file is released before they are read.
+			img.Dispose();
 
 			// PropertyItem列挙
 			for(i=0; i< propItems.Length; i++)
@@ -274,7 +276,7 @@ namespace JalviVio
 								m_ExposureProgram = "ノーマルプログラム";
 								break;
 							case 3:
-								m_ExposureProgram = "露出優先";
+								m_ExposureProgram = "絞り優先";
 								break;
 							case 4:
 								m_ExposureProgram = "シャッター優先";
@@ -346,9 +348,9 @@ namespace JalviVio
 						}
 						fNumerator =  (float)BitConverter.ToUInt32(propItem.Value, 0);
 						fDenominator =  (float)BitConverter.ToUInt32(propItem.Value, 4);
-						// The ratio is printed as it stands after the F. For example, 30/10 gives
-						// "F3.0".
-						fNumerator = fNumerator / fDenominator;
+						// The APEX Av value is turned into the F-number 2^(Av/2). For example, 30/10
+						// gives "F2.8".
+						fNumerator = (float)Math.Pow(2, fNumerator / fDenominator / 2);
 						m_MaxApertureValue = strValue + ":F" + string.Format("{0:f1}",fNumerator).ToString();
 						break;
 
@@ -616,9 +618,6 @@ namespace JalviVio
 				};
 			}
 
-			// Image開放
-			img.Dispose();
-
 			return 0;
 		}
 
@@ -677,6 +676,16 @@ namespace JalviVio
 					UInt32 uiDenominator = BitConverter.ToUInt32(propItem.Value, 4);
 					// The fraction is not reduced. For example, 72/1 gives "72/1".
 					strValue = uiNumerator.ToString()+"/"+uiDenominator.ToString(); 
+					break;
+				}
+				case 7: 
+				{
+					// Undefined, as the user comment: its first 8 bytes name the character code
+					// ("ASCII", "UNICODE", ...) and the text follows.
+					if(propItem.Value.Length > 8)
+					{
+						strValue = (enc.GetString(propItem.Value, 0, 7) == "UNICODE" ? Encoding.Unicode : enc).GetString(propItem.Value, 8, propItem.Value.Length - 8).TrimEnd('\0', ' ');
+					}
 					break;
 				}
 			}

@@ -94,6 +94,8 @@ namespace PrideNia.Tests
 			Assert.Equal("絞り:F2.8", exif.FNumber);
 			Assert.Equal("シャッター速度:1/100秒", exif.ExposureTime);
 			Assert.Equal("", exif.Copyright);
+			exif.GetExifInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "aperture.jpg"));
+			Assert.Equal("レンズ最小Ｆ値:F2.8", exif.MaxApertureValue);
 
 			Assert.Equal(-1, new ExifInfo().GetExifInfo(MakeFile("not-an-image.jpg", "text")));
 		}
