@@ -304,7 +304,8 @@ namespace PrideNia.History
 			}
 			catch (SqlException e)
 			{
-				mCommand.Transaction.Rollback();
+				if (mCommand.Transaction != null)
+					mCommand.Transaction.Rollback();
 				MessageBox.Show(e.Message, "エラー", MessageBoxButtons.OK, MessageBoxIcon.Stop);
 				return ds;
 			}

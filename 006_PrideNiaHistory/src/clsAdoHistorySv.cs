@@ -58,7 +58,8 @@ namespace PrideNia.History
 			}
 			catch (Exception e)
 			{
-				mCommand.Transaction.Rollback();
+				if (mCommand.Transaction != null)
+					mCommand.Transaction.Rollback();
 				m_sqlCon.Close();
 				string dummy = e.Message;
 				return false;
