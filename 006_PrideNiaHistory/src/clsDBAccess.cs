@@ -22,13 +22,15 @@ namespace PrideNia.History
 		private string m_szDB;
 		private string m_szInstance;
 
-		private const string STR_DBUSER = "MIVOLIX_PrideNiaUser";
-		private const string STR_DBPWD = "YOUR_DB_PASSWORD";
+		private string m_szUser;
+		private string m_szPassword;
 
 		public clsDBAccess()
 		{
 			RegistryKey wKey = Registry.LocalMachine.OpenSubKey(REGKEY_DBSETTINGS);
 			m_szDB = (string)wKey.GetValue("DB", "PRIDENIA");
+			m_szUser = (string)wKey.GetValue("User", "");
+			m_szPassword = (string)wKey.GetValue("Password", "");
 			wKey.Close();
 			if (m_szDB.Length == 0)
 			{
@@ -59,20 +61,20 @@ namespace PrideNia.History
 				{
 					szRet = string.Format(
 						"pooling=false;workstation id={0};packet size=4096;user id={1};data source={2};persist security info=True;initial catalog={3};password=\"{4}\"",
-						m_szMachine, STR_DBUSER, m_szMachine, m_szDB, STR_DBPWD);
+						m_szMachine, m_szUser, m_szMachine, m_szDB, m_szPassword);
 				}
 				else
 				{
 					szRet = string.Format(
 						"pooling=false;workstation id={0};packet size=4096;user id={1};data source=\"{2}\\{3}\";persist security info=True;initial catalog={4};password=\"{5}\"",
-						m_szMachine, STR_DBUSER, m_szMachine, m_szInstance, m_szDB, STR_DBPWD);
+						m_szMachine, m_szUser, m_szMachine, m_szInstance, m_szDB, m_szPassword);
 				}
 			}
 			else
 			{
 				szRet = string.Format(
 					"pooling=false;workstation id={0};packet size=4096;user id={1};data source=\"{2}\\{3}\";persist security info=True;initial catalog={4};password=\"{5}\"",
-							Environment.MachineName, STR_DBUSER, Environment.MachineName, "MIVOLIX", m_szDB, STR_DBPWD);
+							Environment.MachineName, m_szUser, Environment.MachineName, "MIVOLIX", m_szDB, m_szPassword);
 			}
 			return szRet;
 		}

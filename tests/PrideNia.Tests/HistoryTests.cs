@@ -95,6 +95,13 @@ namespace PrideNia.Tests
 		}
 
 		[Fact]
+		public void ConnectionStringTakesTheLoginFromTheRegistry()
+		{
+			Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"Software\MIVOLIX\i-Space\DBSettings").SetValue("Password", "pn-secret");
+			Assert.Contains("password=\"pn-secret\"", new clsDBAccess().GetConnectionString(1));
+		}
+
+		[Fact]
 		public void ConnectDropsTheForeignKeyThatRefusesUnknownUsers()
 		{
 			for (int to = 0; to < 2; to++)
