@@ -15,6 +15,7 @@ namespace PrideNia.Data
 					return "DocumentStorage.chm";
 				// The cast throws if LocalInstallDir holds a non-string value such as a DWORD.
 				string appExe = (string)RK.GetValue("LocalInstallDir");
+				RK.Close();
 				if (appExe == null)
 					return "DocumentStorage.chm";
 
