@@ -39,13 +39,13 @@ namespace MIVOLIX.PrideNia.Coordination
 			SqlConnection sqlCon = adoOdc.GetSqlConnection();
 			sqlCon.Open();
 			SqlTransaction sqlTran = sqlCon.BeginTransaction();
-			DBEntry dbEntry = new DBEntry();
-			dbEntry.Connection = sqlCon;
-			dbEntry.Transaction = sqlTran;
-			this.SetProperty(ref dbEntry,entryData);
-
 			try
 			{
+				DBEntry dbEntry = new DBEntry();
+				dbEntry.Connection = sqlCon;
+				dbEntry.Transaction = sqlTran;
+				this.SetProperty(ref dbEntry,entryData);
+
 				//データをDBに登録
 				dbEntry.Insert(false);
 				sqlTran.Commit();
@@ -69,7 +69,9 @@ namespace MIVOLIX.PrideNia.Coordination
 			}
 			catch
 			{
-				sqlTran.Rollback();
+				// A transaction already committed has no connection left and is not rolled back.
+				if(sqlTran.Connection != null)
+					sqlTran.Rollback();
 				if(sqlCon.State == ConnectionState.Open)
 					sqlCon.Close();
 
