@@ -94,6 +94,8 @@ namespace PrideNia.Tests
 			Assert.Equal("絞り:F2.8", exif.FNumber);
 			Assert.Equal("シャッター速度:1/100秒", exif.ExposureTime);
 			Assert.Equal("", exif.Copyright);
+			exif.GetExifInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "aperture.jpg"));
+			Assert.Equal("レンズ最小Ｆ値:F2.8", exif.MaxApertureValue);
 
 			Assert.Equal(-1, new ExifInfo().GetExifInfo(MakeFile("not-an-image.jpg", "text")));
 		}
@@ -120,6 +122,8 @@ namespace PrideNia.Tests
 			Assert.True(tree.RootNodeIsServerOrLocal(task));
 			Assert.False(tree.RootNodeIsServer(task));
 			Assert.False(tree.ExistNodeType(master, FixedType.Node.Task));
+			master.Text = "顧客\\東京";
+			Assert.Equal(3, tree.GetSpaceIdByNode(task));
 
 			foreach (var kind in new[] { FixedType.Node.CheckOutServer, FixedType.Node.CheckOutLocal, FixedType.Node.ServerDust, FixedType.Node.LocalDust })
 			{
@@ -138,7 +142,10 @@ namespace PrideNia.Tests
 		[Fact]
 		public void ConnectionStringsComeFromTheRegistry()
 		{
-			Registry.LocalMachine.CreateSubKey(@"Software\MIVOLIX\i-Space\DBSettings").SetValue("DB", "PrideNiaTest");
+			RegistryKey settings = Registry.LocalMachine.CreateSubKey(@"Software\MIVOLIX\i-Space\DBSettings");
+			settings.SetValue("DB", "PrideNiaTest");
+			settings.SetValue("User", "pn_tester");
+			settings.SetValue("Password", "pn-secret");
 			OpRegistry reg = new OpRegistry();
 			reg.MachineName = "dbhost";
 			reg.SQLInstance = "";
@@ -150,7 +157,8 @@ namespace PrideNia.Tests
 			Assert.Contains("data source=\"dbhost\\SV\";", new clsAdoOdcConnection(FixedType.Location.Server).GetSqlConnection().ConnectionString);
 			string local = new clsAdoOdcConnection(FixedType.Location.Local).GetSqlConnection().ConnectionString;
 			Assert.Contains("data source=\"" + Environment.MachineName + "\\MIVOLIX\";", local);
-			Assert.Contains("user id=MIVOLIX_PrideNiaUser;", local);
+			Assert.Contains("user id=pn_tester;", local);
+			Assert.Contains("password=\"pn-secret\"", local);
 
 			reg.MachineName = "";
 			Assert.Null(new clsAdoOdcConnection(FixedType.Location.Server).GetSqlConnection());
