@@ -191,8 +191,8 @@ namespace PrideNiaEnc
             {
                 string str = EncryptString(System.IO.Path.GetFileName(fileName), key + key);
                 int FilenameLth = str.Length;
-                bytLen = new byte[1];
-                bytLen[0] = (byte)FilenameLth;
+                //Base64の長さは4の倍数で255にならないため、255の後の2バイトで255以上の長さを表す
+                bytLen = (FilenameLth < 255) ? new byte[] { (byte)FilenameLth } : new byte[] { 255, (byte)(FilenameLth >> 8), (byte)FilenameLth };
                 fs2.Write(bytLen, 0, bytLen.Length);
                 bytLen = System.Text.Encoding.UTF8.GetBytes(str);
                 fs2.Write(bytLen, 0, bytLen.Length);
@@ -336,6 +336,10 @@ namespace PrideNiaEnc
                 {
                     throw;
                 }
+                if (Len == 255)
+                {
+                    Len = fsw.ReadByte() * 256 + fsw.ReadByte();
+                }
                 bytLen = new byte[Len];
                 WkStr = "";
                 for (int i = 0; i < Len; i++)
@@ -344,12 +348,15 @@ namespace PrideNiaEnc
                 }
                 WkStr = System.Text.Encoding.UTF8.GetString(bytLen);
                 WkStr = DecryptString(WkStr, key + key);
-                pOriginalName = WkStr;
+                pOriginalName = System.IO.Path.GetFileName(WkStr.Replace('\\', '/'));
             }
             catch (Exception)
             {
                 MessageBox.Show("パスワードが間違っています。", "確認", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                fsw.Close();
+                if (fsw != null)
+                {
+                    fsw.Close();
+                }
                 return null;
             }
 

@@ -48,8 +48,8 @@ namespace PrideNiaEnc
             string keyname = System.Windows.Forms.Application.ProductName;
             try
             {
-                Registry.ClassesRoot.DeleteSubKeyTree(ext);
-                Registry.ClassesRoot.DeleteSubKeyTree(keyname);
+                Registry.ClassesRoot.DeleteSubKeyTree(ext, false);
+                Registry.ClassesRoot.DeleteSubKeyTree(keyname, false);
             }
             catch
             { }

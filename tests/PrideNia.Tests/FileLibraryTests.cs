@@ -72,6 +72,22 @@ namespace PrideNia.Tests
 		}
 
 		[Fact]
+		public void ALongNameComesBackAndALockedFileIsRefused()
+		{
+			// 70 characters make more than 255 characters of Base64 for the name kept in the file.
+			string name = new string('見', 70) + ".txt";
+			string enc = EncrptDecrpt.EncryptFile(MakeFile(name, "x"), "4321");
+			string back = EncrptDecrpt.DecryptFile(enc, "4321", Directory.CreateDirectory(Path.Combine(dir, "out")).FullName);
+			Assert.Equal(name, Path.GetFileName(back.Replace('\\', '/')));
+			Assert.Empty(boxes.Texts);
+
+			using (new FileStream(enc, FileMode.Open, FileAccess.Read, FileShare.None))
+				Assert.Null(EncrptDecrpt.DecryptFile(enc, "4321", dir));
+			Assert.Single(boxes.Texts);
+			File.Delete(enc);
+		}
+
+		[Fact]
 		public void EncAssociationIsRegisteredAndRemoved()
 		{
 			EntExtent.EntryExtention();
