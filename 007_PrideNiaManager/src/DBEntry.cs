@@ -472,7 +472,7 @@ namespace PrideNia.Manager
 							}
 							if (iCopyright == 1)
 							{
-								szComment			= szComment + ExInfo.Copyright;
+								szComment			= szComment + ExInfo.Copyright + "\r\n";
 							}
 							if (iSoftware == 1)
 							{
@@ -567,7 +567,7 @@ namespace PrideNia.Manager
 			sqlcmdInsert2.Parameters[0].Value
 					= 0;
 			sqlcmdInsert2.Parameters[1].Value
-					= DateTime.Today.ToString("yyyy/MM/dd HH:mm");
+					= DateTime.Now.ToString("yyyy/MM/dd HH:mm");
       // The edit-mode row always uses the login user, even when UserID was set.
       sqlcmdInsert2.Parameters[2].Value
           = m_clsDB.GetUserID(Environment.UserName,m_tran);
@@ -620,7 +620,7 @@ namespace PrideNia.Manager
 				{
 					if (Ex.Number != 2601)
 					{
-						break;
+						throw Ex;
 					}
 					else
 					{
@@ -962,6 +962,7 @@ namespace PrideNia.Manager
 						if( cImage != null )
 						{
 							cImage.Save( szTergetImagePath , System.Drawing.Imaging.ImageFormat.Bmp );
+							cImage.Dispose();
 							UpdateThumnailFlag(nOut,1);
 						}else{
 							UpdateThumnailFlag(nOut,0);
@@ -1583,6 +1584,7 @@ namespace PrideNia.Manager
 				FileInfo finfo = new FileInfo(fthm);
 				finfo.Delete();
 				cImage.Save( fthm , System.Drawing.Imaging.ImageFormat.Bmp );
+				cImage.Dispose();
 				UpdateThumnailFlag(file_id,1);
 			}else{
 				UpdateThumnailFlag(file_id,0);

@@ -315,8 +315,8 @@ namespace PrideNia.Manager
         radioServer.Checked = true;
       }
       
-      Connection();
-      SetSpace();
+      if ( Connection() )
+        SetSpace();
 
       checkSubDir.Checked = true;
     }
@@ -430,7 +430,10 @@ namespace PrideNia.Manager
       DialogResult result = dlg.ShowDialog();
 
       if ( result != DialogResult.OK )
+      {
+        dlg.Dispose();
         return;
+      }
       
       txtDir.Text = dlg.SelectedPath;
       dlg.Dispose();
@@ -438,6 +441,11 @@ namespace PrideNia.Manager
 
     private void btnOK_Click(object sender, System.EventArgs e)
     {
+      if ( comboSpace.SelectedValue == null )
+      {
+        MessageBox.Show( this, "FileBoxが選択されていません。", "確認", MessageBoxButtons.OK, MessageBoxIcon.Warning );
+        return;
+      }
       m_nSpaceID = (int)comboSpace.SelectedValue;
 
       if ( txtDir.Text.Length == 0 )
@@ -535,10 +543,14 @@ namespace PrideNia.Manager
       string szResult;
       // For example, 12 registered files gives "12個のファイルを登録しました。".
       szResult = string.Format( "{0}個のファイルを登録しました。", m_nCount.ToString() );
-      MessageBox.Show( this, szResult, "確認", MessageBoxButtons.OK, MessageBoxIcon.Information );
-      // The run is over: the Closing handler has nothing left to ask.
-      this.m_bCancel = true;
-      this.Close();
+      // The dialog's own thread shows the box and closes the dialog.
+      this.Invoke( new MethodInvoker( delegate
+      {
+        MessageBox.Show( this, szResult, "確認", MessageBoxButtons.OK, MessageBoxIcon.Information );
+        // The run is over: the Closing handler has nothing left to ask.
+        this.m_bCancel = true;
+        this.Close();
+      } ) );
     }
 
     /// <summary>
@@ -584,7 +596,7 @@ namespace PrideNia.Manager
             if ( this.m_bCancel == true )
               Thread.CurrentThread.Abort();
             m_tran.Commit();
-            lblMsg.Text = strMsg;
+            this.Invoke( new MethodInvoker( delegate { lblMsg.Text = strMsg; } ) );
             m_nCount++;
           }
           catch( ThreadAbortException )
@@ -599,8 +611,8 @@ namespace PrideNia.Manager
             strMsg2 = "ファイルの登録でエラーが発生しました。\n\n";
             strMsg2 += exp.Message;
             strMsg2 += "\n\nこのファイルの登録はスキップされます。\n\nファイルの登録を続けますか？";
-            DialogResult dlg = MessageBox.Show( this, strMsg2, 
-              "確認", MessageBoxButtons.YesNo, MessageBoxIcon.Information );
+            DialogResult dlg = (DialogResult)this.Invoke( new Func<DialogResult>( delegate { return MessageBox.Show( this, strMsg2, 
+              "確認", MessageBoxButtons.YesNo, MessageBoxIcon.Information ); } ) );
             if ( dlg == DialogResult.No )
             {
               m_bCancel = true;
@@ -619,13 +631,28 @@ namespace PrideNia.Manager
       {
         foreach( DirectoryInfo subdir in dirs )
         {
+          if ( this.m_bCancel == true )
+            return;
+
           // The task row is committed before recursing, so nTaskID exists as the parent for the
           // files inserted below it.
           m_tran = m_sqlCon.BeginTransaction();
           entry.Transaction = m_tran;
           int nTaskID = 0;
-          nTaskID = entry.InsertTask( subdir.Name, nParentTask, m_nSpaceID );
-          m_tran.Commit();
+          try
+          {
+            nTaskID = entry.InsertTask( subdir.Name, nParentTask, m_nSpaceID );
+            m_tran.Commit();
+          }
+          catch( Exception exp )
+          {
+            // The run stops: no files can be registered without the folder's task.
+            m_tran.Rollback();
+            this.Invoke( new MethodInvoker( delegate { MessageBox.Show( this, "業務の登録でエラーが発生しました。\n\n" + exp.Message,
+              "確認", MessageBoxButtons.OK, MessageBoxIcon.Warning ); } ) );
+            m_bCancel = true;
+            return;
+          }
 
           EntryAllFiles( entry, subdir.FullName, nTaskID );
         }

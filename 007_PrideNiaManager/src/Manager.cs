@@ -411,6 +411,7 @@ namespace PrideNia.Manager
 			catch(Exception ex)
 			{
 				MessageBox.Show(ex.Message, "確認", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+				return;
 			}
 			TreeNode node;
 			NodeTag tag;
@@ -466,6 +467,7 @@ namespace PrideNia.Manager
 			catch(Exception ex)
 			{
 				MessageBox.Show(ex.Message, "確認", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+				return;
 			}
 
 			TreeNode node;

@@ -35,6 +35,7 @@ namespace PrideNia.Tests
 		public void Dispose()
 		{
 			boxes.Dispose();
+			Control.CheckForIllegalCrossThreadCalls = false;
 			owner.Dispose();
 			local.Close();
 			Directory.Delete(dir, true);
@@ -246,6 +247,8 @@ namespace PrideNia.Tests
 		public void EntryDirRegistersAFolderTree()
 		{
 			Tree();
+			// The worker thread leaves the dialog's controls and boxes to the dialog's thread.
+			Control.CheckForIllegalCrossThreadCalls = true;
 			EntryDir form = new EntryDir { DBConnectTo = 0, SelectedSpace = 3 };
 			User(() => { C<TextBox>(form, "txtDir").Text = Path.Combine(dir, "import"); C<Button>(form, "btnOK").PerformClick(); });
 			form.ShowDialog();
@@ -292,6 +295,28 @@ namespace PrideNia.Tests
 				"ファイルの登録でエラーが発生しました。\n\nデータ格納フォルダ「" + Path.Combine(Setup.StorageRoot, "Local/keiri/") + "」が見つかりません。\n\nこのファイルの登録はスキップされます。\n\nファイルの登録を続けますか？",
 				"0個のファイルを登録しました。" }, boxes.Texts);
 			Assert.Equal(0, Sql(local, "SELECT COUNT(*) FROM dbc_know"));
+			// Only the first folder's task: the run stopped there.
+			Assert.Equal(3, Sql(local, "SELECT COUNT(*) FROM dbc_task WHERE tk_sp_id = 3"));
+		}
+
+		[Fact]
+		public void EntryDirWantsAFileBoxAndStopsWhenATaskFails()
+		{
+			// A folder name longer than the 40 characters of a task name.
+			MakeFile("long/" + new string('業', 41) + "/a.txt");
+			// Out of every group, the login user has no FileBox to pick.
+			Sql(local, "DELETE FROM dbc_user_group WHERE ug_us_id = 1");
+			EntryDir form = new EntryDir { DBConnectTo = 0, SelectedSpace = 3 };
+			User(() => { C<Button>(form, "btnOK").PerformClick(); form.Close(); });
+			form.ShowDialog();
+			Sql(local, "INSERT INTO dbc_user_group (ug_us_id, ug_gp_id) VALUES (1, 1), (1, 2)");
+			form = new EntryDir { DBConnectTo = 0, SelectedSpace = 3 };
+			User(() => { C<TextBox>(form, "txtDir").Text = Path.Combine(dir, "long"); C<Button>(form, "btnOK").PerformClick(); });
+			form.ShowDialog();
+
+			Assert.Equal(new[] { "FileBoxが選択されていません。", "業務の登録でエラーが発生しました。", "0個のファイルを登録しました。" }, boxes.Texts.Select(t => t.Split('\n')[0]));
+			Assert.Contains("String or binary data would be truncated.", boxes.Texts[1]);
+			Assert.Equal(2, Sql(local, "SELECT COUNT(*) FROM dbc_task WHERE tk_sp_id = 3"));
 		}
 
 		[Fact]
