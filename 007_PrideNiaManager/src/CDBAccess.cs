@@ -12,15 +12,15 @@ namespace PrideNia.Manager
 		private const string ODC_CONNECTIONSTRING2 = ";initial catalog = ";
 		private const string ODC_CONNECTIONSTRING3 = ";integrated security=SSPI;persist security info=False;workstation id=";
 		private const string ODC_CONNECTIONSTRING4 = ";packet size=4096";
-		private const string STR_DBUSER = "MIVOLIX_PrideNiaUser";
-		private const string STR_DBPWD = "YOUR_DB_PASSWORD";
 		private SqlConnection m_sqlCon;
 		private string m_szMachine;
 		private string m_szDB;
 		private string m_szInstance;
+		private string m_szUser;
+		private string m_szPassword;
 
 		/// <summary>
-		/// The DB name comes from HKLM, with "PRIDENIA" as the default when the value is absent.
+		/// The DB name and the login come from HKLM, with "PRIDENIA" as the DB default when the value is absent.
 		/// The HKLM key itself must exist. Machine and instance come from HKCU. A missing HKCU key
 		/// is caught, and both fall back to empty.
 		/// </summary>
@@ -28,6 +28,8 @@ namespace PrideNia.Manager
 		{
 			RegistryKey objReg = Registry.LocalMachine.OpenSubKey(REGKEY_DBSETTINGS);
 			m_szDB = (string)objReg.GetValue("DB", "PRIDENIA");
+			m_szUser = (string)objReg.GetValue("User", "");
+			m_szPassword = (string)objReg.GetValue("Password", "");
 			objReg.Close();
 			// PRIDENIAという名称のDBではなくレジストリからのDB名を使用するように変更する。
 			if ( m_szDB.Length == 0 )
@@ -614,18 +616,18 @@ namespace PrideNia.Manager
 				if (m_szInstance.Length == 0)
 				{
 					szConnect = "pooling=false;packet size=4096;user id={0};data source={1};persist security info=True;initial catalog={2};password=\"{3}\"";
-					szConnect = String.Format(szConnect, STR_DBUSER, m_szMachine, m_szDB, STR_DBPWD);
+					szConnect = String.Format(szConnect, m_szUser, m_szMachine, m_szDB, m_szPassword);
 				}
 				else
 				{
 					szConnect = "pooling=false;packet size=4096;user id={0};data source=\"{1}\\{2}\";persist security info=True;initial catalog={3};password=\"{4}\"";
-					szConnect = String.Format(szConnect, STR_DBUSER, m_szMachine, m_szInstance, m_szDB, STR_DBPWD);
+					szConnect = String.Format(szConnect, m_szUser, m_szMachine, m_szInstance, m_szDB, m_szPassword);
 				}
 			}
 			else
 			{
 				szConnect = "pooling=false;packet size=4096;user id={0};data source=\"{1}\\{2}\";persist security info=True;initial catalog={3};password=\"{4}\"";
-				szConnect = String.Format(szConnect, STR_DBUSER, System.Environment.MachineName, "MIVOLIX", m_szDB, STR_DBPWD);
+				szConnect = String.Format(szConnect, m_szUser, System.Environment.MachineName, "MIVOLIX", m_szDB, m_szPassword);
 			}
 			return szConnect;
 		}
