@@ -28,8 +28,8 @@ namespace PrideNiaEnc
             descsp.IV = ResizeBytesArray(bytKey, descsp.IV.Length);
 
             System.IO.MemoryStream ms = new System.IO.MemoryStream();
-            ICryptoTransform desdecrypt = descsp.CreateEncryptor();
-            CryptoStream cs = new CryptoStream(ms, desdecrypt, CryptoStreamMode.Write);
+            ICryptoTransform desencrypt = descsp.CreateEncryptor();
+            CryptoStream cs = new CryptoStream(ms, desencrypt, CryptoStreamMode.Write);
 
             cs.Write(bytStr, 0, bytStr.Length);
 
@@ -45,23 +45,23 @@ namespace PrideNiaEnc
 
         private static string DecryptString(string str, string key)
         {
-            DESCryptoServiceProvider descsp9 = new DESCryptoServiceProvider();
+            DESCryptoServiceProvider descsp = new DESCryptoServiceProvider();
 
-            byte[] bytKey9 = System.Text.Encoding.UTF8.GetBytes(key);
+            byte[] bytKey = System.Text.Encoding.UTF8.GetBytes(key);
 
-            descsp9.Key = ResizeBytesArray(bytKey9, descsp9.Key.Length);
-            descsp9.IV = ResizeBytesArray(bytKey9, descsp9.IV.Length);
+            descsp.Key = ResizeBytesArray(bytKey, descsp.Key.Length);
+            descsp.IV = ResizeBytesArray(bytKey, descsp.IV.Length);
 
             byte[] bytBuffer = System.Convert.FromBase64String(str);
 
-            System.IO.MemoryStream ms9 = new System.IO.MemoryStream(bytBuffer);
-            ICryptoTransform desdecrypt9 = descsp9.CreateDecryptor();
-            CryptoStream cs9 = new CryptoStream(ms9, desdecrypt9, CryptoStreamMode.Read);
-            System.IO.StreamReader sr = new System.IO.StreamReader(cs9, System.Text.Encoding.UTF8);
+            System.IO.MemoryStream ms = new System.IO.MemoryStream(bytBuffer);
+            ICryptoTransform desdecrypt = descsp.CreateDecryptor();
+            CryptoStream cs = new CryptoStream(ms, desdecrypt, CryptoStreamMode.Read);
+            System.IO.StreamReader sr = new System.IO.StreamReader(cs, System.Text.Encoding.UTF8);
             string retStr = sr.ReadToEnd();
             sr.Close();
-            cs9.Close();
-            ms9.Close();
+            cs.Close();
+            ms.Close();
 
             return retStr;
         }
@@ -72,8 +72,7 @@ namespace PrideNiaEnc
             {
                 return false;
             }
-            byte[] bytPassword = new byte[key.Length];
-            bytPassword = System.Text.Encoding.ASCII.GetBytes(key);
+            byte[] bytPassword = System.Text.Encoding.ASCII.GetBytes(key);
             for (int i = 0; i < key.Length; i++)
             {
                 if ((bytPassword[i] < 48) || (57 < bytPassword[i]))
@@ -176,7 +175,6 @@ namespace PrideNiaEnc
                 bytLen = new byte[1];
                 bytLen[0] = (byte)pPasswordLth;
                 fs2.Write(bytLen, 0, bytLen.Length);
-                bytLen = new byte[str.Length];
                 bytLen = System.Text.Encoding.UTF8.GetBytes(str);
                 fs2.Write(bytLen, 0, bytLen.Length);
                 bytLen = null;
@@ -304,7 +302,7 @@ namespace PrideNiaEnc
             try
             {
                 fsw = new System.IO.FileStream(fileName, System.IO.FileMode.Open, System.IO.FileAccess.Read);
-                byte[] bytLen = new byte[1];
+                byte[] bytLen;
                 Int32 Len = 0;
                 string WkStr = "";
                 try
@@ -364,9 +362,9 @@ namespace PrideNiaEnc
             try
             {
                 DESCryptoServiceProvider descsp = new DESCryptoServiceProvider();
-                byte[] bytKey9 = System.Text.Encoding.UTF8.GetBytes(key + key);
-                descsp.Key = ResizeBytesArray(bytKey9, descsp.Key.Length);
-                descsp.IV = ResizeBytesArray(bytKey9, descsp.IV.Length);
+                byte[] bytKey = System.Text.Encoding.UTF8.GetBytes(key + key);
+                descsp.Key = ResizeBytesArray(bytKey, descsp.Key.Length);
+                descsp.IV = ResizeBytesArray(bytKey, descsp.IV.Length);
                 ICryptoTransform desdecrypt = descsp.CreateDecryptor();
                 sr = new CryptoStream(fsw, desdecrypt, CryptoStreamMode.Read);
             }
