@@ -91,7 +91,7 @@ namespace JalviVio
 		SensingMethod = 0xA217,                    /* 撮像方式                                 */
 		FileSource = 0xA300,                       /* ファイルソース                           */
 		SceneType = 0xA301,                        /* シーンタイプ                             */
-		SceneCaptuteType = 0xA406,                 /* シーンタイプ                             */
+		SceneCaptureType = 0xA406,                 /* シーンタイプ                             */
 	};
 
 	/// <summary>
@@ -184,7 +184,7 @@ namespace JalviVio
 
 				// Each case compares the item id with the tag number from ExifTag. Ids not listed
 				// fall to the default case and are ignored.
-				switch(int.Parse(propItem.Id.ToString()))
+				switch(propItem.Id)
 				{
 					// メーカー名
 					case (int)ExifTag.Make:
@@ -232,11 +232,11 @@ namespace JalviVio
 						{
 							continue;
 						}
-						fNum =  (float)BitConverter.ToUInt32(propItem.Value, 0);
-						fDenom =  (float)BitConverter.ToUInt32(propItem.Value, 4);
+						fNum =  BitConverter.ToUInt32(propItem.Value, 0);
+						fDenom =  BitConverter.ToUInt32(propItem.Value, 4);
 						// For example, 28/10 gives 2.8, printed as "F2.8".
 						fNum = fNum / fDenom;
-						m_FNumber = strValue + ":F" + string.Format("{0:f1}",fNum).ToString();
+						m_FNumber = strValue + ":F" + string.Format("{0:f1}",fNum);
 						break;
 
 					// 作者名
@@ -315,8 +315,8 @@ namespace JalviVio
 						{
 							continue;
 						}
-						fNumerator =  (float)BitConverter.ToInt32(propItem.Value, 0);
-						fDenominator =  (float)BitConverter.ToInt32(propItem.Value, 4);
+						fNumerator =  BitConverter.ToInt32(propItem.Value, 0);
+						fDenominator =  BitConverter.ToInt32(propItem.Value, 4);
 						// The fraction is printed unreduced with an explicit sign. For example,
 						// -1/3 gives "-1/3EV", 2/3 gives "+2/3EV" and 2/6 stays "2/6EV". A zero
 						// numerator prints just "0" with no unit.
@@ -331,9 +331,7 @@ namespace JalviVio
 						}
 						else
 						{
-							// Holds the plus sign, which is joined into the line built next.
-							m_ExposureBiasValue = "+";
-							m_ExposureBiasValue = strValue + ":" + m_ExposureBiasValue + 
+							m_ExposureBiasValue = strValue + ":+" + 
 													fNumerator.ToString() + "/" + 
 													fDenominator.ToString() + "EV";
 						}
@@ -346,12 +344,12 @@ namespace JalviVio
 						{
 							continue;
 						}
-						fNumerator =  (float)BitConverter.ToUInt32(propItem.Value, 0);
-						fDenominator =  (float)BitConverter.ToUInt32(propItem.Value, 4);
+						fNumerator =  BitConverter.ToUInt32(propItem.Value, 0);
+						fDenominator =  BitConverter.ToUInt32(propItem.Value, 4);
 						// The APEX Av value is turned into the F-number 2^(Av/2). For example, 30/10
 						// gives "F2.8".
 						fNumerator = (float)Math.Pow(2, fNumerator / fDenominator / 2);
-						m_MaxApertureValue = strValue + ":F" + string.Format("{0:f1}",fNumerator).ToString();
+						m_MaxApertureValue = strValue + ":F" + string.Format("{0:f1}",fNumerator);
 						break;
 
 					// 被写体までの距離
@@ -361,11 +359,11 @@ namespace JalviVio
 						{
 							continue;
 						}
-						fNum =  (float)BitConverter.ToUInt32(propItem.Value, 0);
-						fDenom =  (float)BitConverter.ToUInt32(propItem.Value, 4);
+						fNum =  BitConverter.ToUInt32(propItem.Value, 0);
+						fDenom =  BitConverter.ToUInt32(propItem.Value, 4);
 						// Shown in metres to one decimal place. For example, 15/10 gives "1.5m".
 						fNum = fNum / fDenom;
-						m_SubjectDistance = strValue + ":" + string.Format("{0:f1}",fNum).ToString() + "m";
+						m_SubjectDistance = strValue + ":" + string.Format("{0:f1}",fNum) + "m";
 						break;
 
 					// 測光方式
@@ -566,11 +564,11 @@ namespace JalviVio
 						{
 							continue;
 						}
-						fNumerator =  (float)BitConverter.ToUInt32(propItem.Value, 0);
-						fDenominator =  (float)BitConverter.ToUInt32(propItem.Value, 4);
+						fNumerator =  BitConverter.ToUInt32(propItem.Value, 0);
+						fDenominator =  BitConverter.ToUInt32(propItem.Value, 4);
 						// For example, 500/10 gives "f50.0mm".
 						fNumerator = fNumerator / fDenominator;
-						m_FocalLength = strValue + ":f" + string.Format("{0:f1}",fNumerator).ToString() + "mm";
+						m_FocalLength = strValue + ":f" + string.Format("{0:f1}",fNumerator) + "mm";
 						break;
 
 					// ユーザーコメント
@@ -587,7 +585,7 @@ namespace JalviVio
 						break;
 
 					// シーンタイプ
-					case (int)ExifTag.SceneCaptuteType:
+					case (int)ExifTag.SceneCaptureType:
 						strValue = "撮影シーン";
 						m_SceneType = ConvertValueItem(propItem);
 						// Unknown codes show "不明" here, where the other lookups leave the value
@@ -624,7 +622,7 @@ namespace JalviVio
 		// PropertyItemを変換
 		private string ConvertValueItem(PropertyItem propItem)
 		{
-			Encoding enc = new ASCIIEncoding();;
+			Encoding enc = new ASCIIEncoding();
 			string strValue="";
 			switch(propItem.Type)
 			{
