@@ -102,9 +102,9 @@ namespace PrideNia.History
 				{
 					// 処理なし
 				}
-				catch (Exception ex)
+				catch (Exception)
 				{
-					string dummy = ex.Message;
+					// 処理なし
 				}
 			}
 			return true;
@@ -167,9 +167,9 @@ namespace PrideNia.History
 				{
 					// 処理なし
 				}
-				catch (Exception ex)
+				catch (Exception)
 				{
-					string dummy = ex.Message;
+					// 処理なし
 				}
 			}
 			return true;

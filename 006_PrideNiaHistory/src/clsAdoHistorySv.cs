@@ -18,8 +18,8 @@ namespace PrideNia.History
 		public clsAdoHistorySv()
 		{
 			this.m_sqlCon = new SqlConnection();
-			clsDBAccess clsdbccs = new clsDBAccess();
-			m_sqlCon.ConnectionString = clsdbccs.GetConnectionString(1);
+			clsDBAccess clsdbaccess = new clsDBAccess();
+			m_sqlCon.ConnectionString = clsdbaccess.GetConnectionString(1);
 		}
 
 		/// <summary>
@@ -36,9 +36,8 @@ namespace PrideNia.History
 			{
 				// 処理なし
 			}
-			catch (Exception e)
+			catch (Exception)
 			{
-				string dummy = e.Message;
 				return false;
 			}
 			int iMax = 0;
@@ -56,12 +55,11 @@ namespace PrideNia.History
 			{
 				// 処理なし
 			}
-			catch (Exception e)
+			catch (Exception)
 			{
 				if (mCommand.Transaction != null)
 					mCommand.Transaction.Rollback();
 				m_sqlCon.Close();
-				string dummy = e.Message;
 				return false;
 			}
 			mCommand.Transaction.Commit();
