@@ -171,7 +171,7 @@ namespace PrideNia.Manager
 			cmd.Parameters.Add("@master_sp_id", System.Data.SqlDbType.Int);
 			cmd.Parameters.Add("@am_fax", System.Data.SqlDbType.NVarChar);
 			cmd.Parameters[0].Value = nSpaceID;
-			cmd.Parameters[1].Value = CutFaxNumberHaiphong(szFaxNumber);
+			cmd.Parameters[1].Value = CutFaxNumberHyphen(szFaxNumber);
 			SqlDataReader dr = cmd.ExecuteReader();
 			int nCount = 0;
 			// The loop stops at the second row, so nRet always holds the first matching row's id,
@@ -333,7 +333,7 @@ namespace PrideNia.Manager
 			cmd.Parameters.Add("@pi_code", System.Data.SqlDbType.NVarChar);
 			// A null code is sent as an empty string, because a parameter whose value is null is
 			// treated as not supplied.
-			cmd.Parameters[0].Value = (object)szCode ?? "";
+			cmd.Parameters[0].Value = szCode ?? "";
 			ada.SelectCommand = cmd;
 
 			try
@@ -702,7 +702,7 @@ namespace PrideNia.Manager
 		/// Removes only '-'. "03-1234-5678" becomes "0312345678". Spaces and other separators are
 		/// kept, and a null input throws.
 		/// </summary>
-		private string CutFaxNumberHaiphong(string szFaxNumber)
+		private string CutFaxNumberHyphen(string szFaxNumber)
 		{
 			string szRet = "";
 			for (int ii=0; ii<szFaxNumber.Length; ii++)

@@ -904,8 +904,8 @@ namespace PrideNia.Manager
 				bCondNow = true;
 			}
 
-			string szTergetPath = "";
-			string szTergetImagePath = "";
+			string szTargetPath = "";
+			string szTargetImagePath = "";
 			string				strErrMsg;
 			long				nOut;
 			long				nKnowID;
@@ -940,7 +940,7 @@ namespace PrideNia.Manager
 			// copied. The caller's transaction has to roll back if any later step throws.
 			nOut			=  InsertFileAndKnowAndEdit(nFaxID, ref szTargetFileName, ref szTargetName, ref nKnowID);
 
-			CreateTargetPath(szTargetFileName,szTargetName,ref szTergetPath,ref szTergetImagePath);
+			CreateTargetPath(szTargetFileName,szTargetName,ref szTargetPath,ref szTargetImagePath);
 
 			if( bUpdateRecently )
 			{
@@ -951,21 +951,21 @@ namespace PrideNia.Manager
 			if (nOut != -1)
 			{
 				FileInfo fi = new FileInfo( m_szDataFullPath );
-				m_szTargetFullPath = szTergetPath;
+				m_szTargetFullPath = szTargetPath;
 				// CopyTo does not overwrite. The timestamp plus the ID in the name keeps the
 				// target unique.
-				fi.CopyTo(szTergetPath);
+				fi.CopyTo(szTargetPath);
 
 					if (IsImage(m_szDataFullPath) == 1)
 					{
 						Image cImage = GetThumbnail(m_szDataFullPath);
 						if( cImage != null )
 						{
-							cImage.Save( szTergetImagePath , System.Drawing.Imaging.ImageFormat.Bmp );
+							cImage.Save( szTargetImagePath , System.Drawing.Imaging.ImageFormat.Bmp );
 							cImage.Dispose();
-							UpdateThumnailFlag(nOut,1);
+							UpdateThumbnailFlag(nOut,1);
 						}else{
-							UpdateThumnailFlag(nOut,0);
+							UpdateThumbnailFlag(nOut,0);
 						}
 					}
 			}
@@ -981,7 +981,7 @@ namespace PrideNia.Manager
     //       szTargetName サムネイル名
     // 戻り値 string フルパス
     //--------------------------------------------
-    private string CreateTargetPath(string szTargetFileName, string szTargetName, ref string szTergetPath, ref string szTergetImagePath)
+    private string CreateTargetPath(string szTargetFileName, string szTargetName, ref string szTargetPath, ref string szTargetImagePath)
     {
       DataSet DataSetSp = m_clsDB.GetSpaceByID(m_nSpaceID, m_tran);
 
@@ -989,32 +989,32 @@ namespace PrideNia.Manager
       // space row must exist, or Rows[0] throws.
       if (m_nConnectTo == 0)
       {
-        szTergetPath = DataSetSp.Tables[0].Rows[0]["sp_localpath"].ToString().TrimEnd();
+        szTargetPath = DataSetSp.Tables[0].Rows[0]["sp_localpath"].ToString().TrimEnd();
       }
       else
       {
-        szTergetPath = DataSetSp.Tables[0].Rows[0]["sp_sharename"].ToString().TrimEnd();
+        szTargetPath = DataSetSp.Tables[0].Rows[0]["sp_sharename"].ToString().TrimEnd();
       }
 
-      if (!Directory.Exists(szTergetPath))
+      if (!Directory.Exists(szTargetPath))
       {
         string				strErrMsg;
-        strErrMsg = String.Format("データ格納フォルダ「{0}」が見つかりません。", szTergetPath);
+        strErrMsg = String.Format("データ格納フォルダ「{0}」が見つかりません。", szTargetPath);
         ManagerException		cEx;
         cEx = new ManagerException(strErrMsg);
         cEx.Reason = ManagerException.enumReason.TragetFolderNotFound;
         throw cEx;
       }
 
-      szTergetImagePath = szTergetPath;
+      szTargetImagePath = szTargetPath;
       // The Image subfolder is created on demand.
-      DirectoryInfo di = new DirectoryInfo(szTergetPath + @"\Image");
+      DirectoryInfo di = new DirectoryInfo(szTargetPath + @"\Image");
       if (!di.Exists) di.Create();
 
-      szTergetPath = szTergetPath + @"\" + szTargetFileName;
-      szTergetImagePath = Path.Combine(szTergetImagePath, "Image", szTargetName + ".bmp");
+      szTargetPath = szTargetPath + @"\" + szTargetFileName;
+      szTargetImagePath = Path.Combine(szTargetImagePath, "Image", szTargetName + ".bmp");
 
-      return szTergetPath;
+      return szTargetPath;
     }
 
 		private Image Prive_GetThumbnail( string fullPath )
@@ -1223,7 +1223,7 @@ namespace PrideNia.Manager
 			int					i;
 			int					iSubNo;
 			SqlCommand			cmdOut;
-			string				sqlC1;
+			string				strRecently;
 			int					i1;
 			int					iSubNo1;
 			string[]			compare1;
@@ -1231,15 +1231,15 @@ namespace PrideNia.Manager
 			compare				=null;
 			compare1			=null;
 			strOut				="";
-			sqlC1				= m_clsDB.GetRecentlyMaster(m_nSpaceID, UsID, m_tran);
+			strRecently				= m_clsDB.GetRecentlyMaster(m_nSpaceID, UsID, m_tran);
 			if (m_nMasterID != 0)
 			{
 				strOut				= strOut + m_nMasterID.ToString();
 			}
 			iSubNo				= 1;
-			if (sqlC1.Length != 0)
+			if (strRecently.Length != 0)
 			{
-				compare	= sqlC1.Split(cChar);
+				compare	= strRecently.Split(cChar);
 				for	(i = 0; i < compare.Length && iSubNo < MAX_ITEM; i++)
 				{
 					if (m_nMasterID.ToString().Equals(compare[i]) == false)
@@ -1290,15 +1290,15 @@ namespace PrideNia.Manager
 				}
 			}
 			strOut				="";
-			sqlC1				= m_clsDB.GetRecentlyTask(m_nSpaceID, UsID, m_tran);
+			strRecently				= m_clsDB.GetRecentlyTask(m_nSpaceID, UsID, m_tran);
 			if (m_nTaskID != 0)
 			{
 				strOut				= strOut + m_nTaskID.ToString();
 			}
 			iSubNo1				= 1;
-			if (sqlC1.Length != 0)
+			if (strRecently.Length != 0)
 			{
-				compare1			= sqlC1.Split(cChar);
+				compare1			= strRecently.Split(cChar);
 				for	(i1 = 0; i1 < compare1.Length && iSubNo1 < MAX_ITEM; i1++)
 				{
 					if (m_nTaskID.ToString().Equals(compare1[i1]) == false)
@@ -1352,7 +1352,7 @@ namespace PrideNia.Manager
     // ファイルにサムネイルがあるかどうかのフラグ
     // 引数  file_id ファイルID iFlag フラグ
     //--------------------------------------------
-		private void UpdateThumnailFlag(long file_id, int iFlag )
+		private void UpdateThumbnailFlag(long file_id, int iFlag )
 		{
 			bool				bCondNow = false;
 			if( m_sqlCon.State == ConnectionState.Closed )
@@ -1373,9 +1373,7 @@ namespace PrideNia.Manager
 
 			try{
 				sqlcmdInsert.ExecuteNonQuery();
-			}catch(SqlException Ex){
-				string sMessage = Ex.Message;
-				sMessage = "";
+			}catch(SqlException){
 			}
 			if( bCondNow )
 			{
@@ -1585,9 +1583,9 @@ namespace PrideNia.Manager
 				finfo.Delete();
 				cImage.Save( fthm , System.Drawing.Imaging.ImageFormat.Bmp );
 				cImage.Dispose();
-				UpdateThumnailFlag(file_id,1);
+				UpdateThumbnailFlag(file_id,1);
 			}else{
-				UpdateThumnailFlag(file_id,0);
+				UpdateThumbnailFlag(file_id,0);
 			}
 		}
 	}

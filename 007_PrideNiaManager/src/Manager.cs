@@ -511,7 +511,7 @@ namespace PrideNia.Manager
 			{
 				m_selectedTaskID = tag.TaskID;
 				// Task tags carry no master ID, so the master is taken from the root node above.
-				m_selectedMasterID = GetSelectedMasterCode(e.Node);
+				m_selectedMasterID = GetSelectedMasterID(e.Node);
 			} 
 			else
 			{
@@ -523,13 +523,13 @@ namespace PrideNia.Manager
 		}
 		#endregion
 
-		#region GetSelectedMasterCode
+		#region GetSelectedMasterID
 		/// <summary>
 		/// Returns the master ID of the root node above the given node.
 		/// </summary>
 		/// <param name="node"></param>
 		/// <returns></returns>
-		private int GetSelectedMasterCode(TreeNode node)
+		private int GetSelectedMasterID(TreeNode node)
 		{
 			NodeTag tag = (NodeTag)node.Tag;
 
@@ -537,7 +537,7 @@ namespace PrideNia.Manager
 			{
 				// Task nodes only ever sit below a master root, so this walk always ends at a
 				// Master tag.
-				return GetSelectedMasterCode(node.Parent);
+				return GetSelectedMasterID(node.Parent);
 			} 
 			else
 			{
