@@ -19,10 +19,10 @@ namespace PrideNia.AdoReadData
 		private String strMachineName = "";
 
 		/// <summary>
-		/// This defaults to the enum's zero value until the constructor sets it. GetThumbnailPath
+		/// This defaults to Local until the constructor sets it. GetThumbnailPath
 		/// and AddThumbnail resolve their paths by this location.
 		/// </summary>
-		private PrideNia.Data.FixedType.Location connectTo = (PrideNia.Data.FixedType.Location)0;
+		private PrideNia.Data.FixedType.Location connectTo = PrideNia.Data.FixedType.Location.Local;
 
 		// clsAdoDataListから渡されたSQLを保持
 		private String strSelectAllDataSentence = "";
@@ -1021,7 +1021,7 @@ where ug_gp_id = 1 and ug_us_id = @UserID";
 				Object intRes = cmdSelect.ExecuteScalar();
 				// ExecuteScalar returns null when no user matches, and null is not DBNull.
 				// Convert.ToInt32(null) then gives 0, so an unknown or inactive user yields 0.
-				if (!((Object)System.DBNull.Value).Equals(intRes))
+				if (!System.DBNull.Value.Equals(intRes))
 				{
 					// The query is executed a second time here instead of reusing intRes. Both
 					// executions must see the same row.
@@ -1055,7 +1055,7 @@ where ug_gp_id = 1 and ug_us_id = @UserID";
 				Object intRes = cmdSelect.ExecuteScalar();
 				// With no matching row the scalar is null, and Convert.ToInt32(null) gives 0, the
 				// same as the initial value.
-				if (!((Object)System.DBNull.Value).Equals(intRes))
+				if (!System.DBNull.Value.Equals(intRes))
 				{
 					nRetValue = Convert.ToInt32(cmdSelect.ExecuteScalar());
 				}

@@ -517,7 +517,6 @@ namespace PrideNia.AdoReadData
 		{
 				
 			Shell32.SHFILEINFO shinfo = new Shell32.SHFILEINFO();
-			FileInfo	fi = new FileInfo(strFile);
 			// SHGFI_ICON is what makes the shell fill hIcon. Without it shinfo.hIcon stays zero.
 			// SHGFI_USEFILEATTRIBUTES lets the shell answer by extension, without the file.
 			if (iOpt == 0)  hImageLarge = Shell32.SHGetFileInfo(strFile, 0, 
