@@ -215,8 +215,7 @@ namespace PrideNia.Tree
                 tn = tn.Parent;
             }
 
-            NodeProperty nodepro = new NodeProperty();
-            nodepro = (PrideNia.Data.NodeProperty)tn.Tag;
+            NodeProperty nodepro = (PrideNia.Data.NodeProperty)tn.Tag;
             if (nodepro.NodeType == FixedType.Node.ServerSpace || nodepro.NodeType == FixedType.Node.LocalSpace)
                 return true;
 
@@ -234,8 +233,7 @@ namespace PrideNia.Tree
                 tn = tn.Parent;
             }
 
-            NodeProperty nodepro = new NodeProperty();
-            nodepro = (PrideNia.Data.NodeProperty)tn.Tag;
+            NodeProperty nodepro = (PrideNia.Data.NodeProperty)tn.Tag;
             if (nodepro.NodeType == FixedType.Node.CheckOutServer || nodepro.NodeType == FixedType.Node.CheckOutLocal)
                 return true;
 
@@ -253,8 +251,7 @@ namespace PrideNia.Tree
                 tn = tn.Parent;
             }
 
-            NodeProperty nodepro = new NodeProperty();
-            nodepro = (PrideNia.Data.NodeProperty)tn.Tag;
+            NodeProperty nodepro = (PrideNia.Data.NodeProperty)tn.Tag;
             if (nodepro.NodeType == FixedType.Node.ServerDust || nodepro.NodeType == FixedType.Node.LocalDust)
                 return true;
 
@@ -272,8 +269,7 @@ namespace PrideNia.Tree
                 tn = tn.Parent;
             }
 
-            NodeProperty nodepro = new NodeProperty();
-            nodepro = (PrideNia.Data.NodeProperty)tn.Tag;
+            NodeProperty nodepro = (PrideNia.Data.NodeProperty)tn.Tag;
             // This is true for the space, check-out and trash roots on the server side.
             if (nodepro.NodeType == FixedType.Node.ServerSpace || nodepro.NodeType == FixedType.Node.CheckOutServer || nodepro.NodeType == FixedType.Node.ServerDust)
                 return true;
@@ -292,8 +288,7 @@ namespace PrideNia.Tree
                 tn = tn.Parent;
             }
 
-            NodeProperty nodepro = new NodeProperty();
-            nodepro = (PrideNia.Data.NodeProperty)tn.Tag;
+            NodeProperty nodepro = (PrideNia.Data.NodeProperty)tn.Tag;
             // This is true for the space, check-out and trash roots on the local side.
             if (nodepro.NodeType == FixedType.Node.LocalSpace || nodepro.NodeType == FixedType.Node.CheckOutLocal || nodepro.NodeType == FixedType.Node.LocalDust)
                 return true;
