@@ -18,7 +18,7 @@ namespace MIVOLIX.PrideNia.Coordination
 	{
 		public int DS_DataEntry(string filePath)
 		{
-			EntryData entryData = new EntryData();
+			EntryData entryData;
 			try
 			{
 				entryData = RWEntryData.LoadXmlEntryData(filePath);
@@ -147,8 +147,7 @@ namespace MIVOLIX.PrideNia.Coordination
 			{
 				return false;
 			}
-			byte[] chr = new byte[key.Length];
-			chr = System.Text.Encoding.ASCII.GetBytes(key);
+			byte[] chr = System.Text.Encoding.ASCII.GetBytes(key);
 			for(int i = 0; i < key.Length; i++)
 			{
 				if(48 > chr[i] | chr[i] > 57)
@@ -327,7 +326,7 @@ namespace MIVOLIX.PrideNia.Coordination
 		
 		public static EntryData LoadXmlEntryData(string loadFilePath)
 		{
-			EntryData entryData = new EntryData();
+			EntryData entryData;
 			XmlSerializer serializer = new XmlSerializer(typeof(EntryData));
 			using(FileStream fs = new FileStream(loadFilePath,FileMode.Open))
 			{

@@ -33,9 +33,7 @@ namespace MIVOLIX.PrideNia.Coordination
         /// <returns></returns>
         public static FileBoxes LoadXmlFileBoxes(String loadFilePath)
         {
-            // This instance is always replaced by the deserialized result, so it is never returned
-            // on its own.
-            FileBoxes fileBoxes = new FileBoxes();
+            FileBoxes fileBoxes;
 
             XmlSerializer xser = new XmlSerializer(typeof(FileBoxes));
             // FileMode.Open throws when the file is missing, and malformed XML makes Deserialize

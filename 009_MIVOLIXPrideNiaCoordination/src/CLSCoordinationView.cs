@@ -232,7 +232,7 @@ namespace MIVOLIX.PrideNia.Coordination
 		/// </summary>
 		public int DS_SetMaster(string masterName,bool Svr,int intFileBoxID,int intUserID)
 		{
-			masterName = masterName.Trim();;
+			masterName = masterName.Trim();
 
 			//オブジェクト生成
 			clsAdoOdcConnection adoOdc = new clsAdoOdcConnection(this.ConvertEnvironment(Svr));	
@@ -361,13 +361,13 @@ namespace MIVOLIX.PrideNia.Coordination
 				//このスペースの権限をマスターに与える
 				string strSql2 = "select sg_gp_id,sg_accs from dbo.dbc_space_group where sg_sp_id = @sg_sp_id";
 
-				SqlDataAdapter SCM2 = new SqlDataAdapter(strSql2,sqlCon);
-				SCM2.SelectCommand.Parameters.Add("@sg_sp_id",SqlDbType.Int);
-				SCM2.SelectCommand.Parameters["@sg_sp_id"].Value = intFileBoxID;
-				SCM2.SelectCommand.Transaction = sqlTran;
+				SqlDataAdapter sqlDa2 = new SqlDataAdapter(strSql2,sqlCon);
+				sqlDa2.SelectCommand.Parameters.Add("@sg_sp_id",SqlDbType.Int);
+				sqlDa2.SelectCommand.Parameters["@sg_sp_id"].Value = intFileBoxID;
+				sqlDa2.SelectCommand.Transaction = sqlTran;
 			
 				DataSet ds2 = new DataSet();
-				SCM2.Fill(ds2, "FileBoxGroup");
+				sqlDa2.Fill(ds2, "FileBoxGroup");
 
 				foreach(DataRow dr in ds2.Tables["FileBoxGroup"].Rows)
 				{	
@@ -406,7 +406,7 @@ namespace MIVOLIX.PrideNia.Coordination
 		/// </summary>
 		public int DS_SetTask(string taskName,int intTaskSubID,bool Svr,int intFileBoxID,int intUserID)
 		{
-			taskName = taskName.Trim();;
+			taskName = taskName.Trim();
 
 			//オブジェクト生成
 			clsAdoOdcConnection adoOdc = new clsAdoOdcConnection(this.ConvertEnvironment(Svr));	
