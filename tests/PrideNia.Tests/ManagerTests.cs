@@ -104,7 +104,7 @@ namespace PrideNia.Tests
 				TaskID = task, UserID = 2, DataFullPath = file, DataName = Path.GetFileNameWithoutExtension(file), Comment = "" };
 		}
 
-		// ---- 13 DBEntry ----
+		// ---- DBEntry ----
 
 		[Fact]
 		public void DBEntryRegistersADocument()
@@ -231,7 +231,7 @@ namespace PrideNia.Tests
 			Assert.StartsWith("データ格納フォルダ「" + Setup.StorageRoot, e.Message);
 		}
 
-		// ---- 14 EntryDir ----
+		// ---- EntryDir ----
 
 		private void Tree()
 		{
@@ -363,7 +363,7 @@ namespace PrideNia.Tests
 			Assert.Equal(2, Sql(local, "SELECT COUNT(*) FROM dbc_task WHERE tk_sp_id = 3"));
 		}
 
-		// ---- 15 MasterTaskTree ----
+		// ---- MasterTaskTree ----
 
 		private MasterTaskTree Tree(string accs, MasterTaskTree.ListType type, int masterId)
 		{
@@ -418,7 +418,7 @@ namespace PrideNia.Tests
 			Assert.Single(boxes.Texts);
 		}
 
-		// ---- 16 MsgDelete ----
+		// ---- MsgDelete ----
 
 		[Fact]
 		public void MsgDeleteGivesTheAnswerAndCheckDelete()
